@@ -1,0 +1,180 @@
+using BelvoFen.Classes.Drawing;
+using Microsoft.Maui.Graphics;
+
+namespace BelvoFen.Classes.Import
+{
+    public class PCSImport
+    {
+        #region Constants
+        private const int XPOS = 1;
+        private const int YPOS = 0;
+        private const int NORMAL = 1;
+        private const int CMD = 2;
+        private const int COLORCHANGE = 0x2;
+        private const int NEEDLEUP = 0x9;
+        private const int TRIM = 0x0A;
+        #endregion Constants
+
+        public static void LoadPCSFile(string filePath, ref List<StichPoint> stichPoints, ref List<Color> sections)
+        {
+            int pointType = PCSImport.NORMAL;
+
+            float xx = 0;
+            float yy = 0;
+            int index = 1;
+            int colorIndex = 0;
+
+            if (File.Exists(filePath))
+            {
+                FileStream fs = null;
+                BinaryReader binReader = null;
+
+                try
+                {
+                    Color clr = MakeRandomColor(index);
+                    sections.Add(clr);
+
+                    fs = File.OpenRead(filePath);
+                    FileInfo fi = new(filePath);
+                    binReader = new(fs);
+
+                    fs.Seek(68, SeekOrigin.Begin);
+
+                    byte a1 = binReader.ReadByte();
+                    int b = binReader.ReadByte();
+
+                    int count = a1;
+                    count += (b << 8);
+
+                    double x = 0;
+                    double y = 0;
+                    int cnt = 0;
+                    for (int n = 0; n < count; n++)
+                    {
+                        cnt++;
+                        if (cnt > 800000)
+                        {
+                            break;
+                        }
+
+                        pointType = PCSImport.NORMAL;
+                        var bytes = new byte[9];
+                        for (int i = 0; i < 9; i++)
+                        {
+                            if (fs.Position >= fs.Length)
+                            {
+                                break;
+                            }
+                            bytes[i] = binReader.ReadByte();
+                        }
+                        if (fs.Position >= fs.Length)
+                        {
+                            break;
+                        }
+                        if (bytes[0x08] == 3)
+                        {
+                            pointType = COLORCHANGE;
+                            index++;
+                            clr = MakeRandomColor(index % 39);
+                            sections.Add(clr);
+                            colorIndex++;
+
+                            x = pcsDecode(bytes[1], bytes[2], bytes[3]);
+                            y = pcsDecode(bytes[5], bytes[6], bytes[7]);
+                            if ((Math.Abs(x) < 0.0000000001) && (Math.Abs(y) < 0.0000000001))
+                            {
+                                continue;
+                            }
+                        }
+                        else
+                        {
+                            x = pcsDecode(bytes[1], bytes[2], bytes[3]);
+                            y = pcsDecode(bytes[5], bytes[6], bytes[7]);
+                        }
+                        xx = (float)x;
+                        yy = (float)y;
+
+                        StichPoint point = new StichPoint();
+                        point.pointType = pointType;
+                        point.x = (int)xx;
+                        point.y = (int)yy;
+                        point.pointColor = clr;
+                        point.colorMapIndex = colorIndex;
+                        stichPoints.Add(point);
+                    }
+                }
+                catch (Exception)
+                {
+                }
+                finally
+                {
+                    if (binReader != null)
+                    {
+                        binReader.Dispose();
+                    }
+                    if (fs != null)
+                    {
+                        fs.Dispose();
+                    }
+                }
+            }
+        }
+        public static double pcsDecode(byte a1, byte a2, byte a3)
+        {
+            int z = a1 + (a2 << 8) + (a3 << 16);
+            if (z > 8388607)
+            {
+                return -((~z & 8388607) + 1);
+            }
+            return z;
+        }
+
+        #region Color Utilites
+        public static Color MakeRandomColor(int index)
+        {
+            Color[] clrs = [
+                Color.FromRgb(0xFF, 0x00,0x00),
+                Color.FromRgb(0x00, 0xFF,0x00),
+                Color.FromRgb(0x00, 0x00,0xFF),
+                Color.FromRgb(0xFF, 0xFF,0x00),
+                Color.FromRgb(0xFF, 0x00,0xFF),
+                Color.FromRgb(0x00, 0xFF,0xFF),
+                Color.FromRgb(0xFF, 0x80,0x00),
+                Color.FromRgb(0x80, 0x00,0xFF),
+                Color.FromRgb(0xFF, 0xCC,0x00),
+                Color.FromRgb(0xCC, 0x00,0xFF),
+                Color.FromRgb(0xFF, 0x00,0xCC),
+                Color.FromRgb(0x00, 0xFF,0x80),
+                Color.FromRgb(0x00, 0x80,0xFF),
+                Color.FromRgb(0xFF, 0x4C,0x00),
+                Color.FromRgb(0xFF, 0x00,0x4C),
+                Color.FromRgb(0x00, 0xB3,0xFF),
+                Color.FromRgb(0xB3, 0xFF,0x00),
+                Color.FromRgb(0xFF, 0x99,0x99),
+                Color.FromRgb(0x99, 0xFF,0x99),
+                Color.FromRgb(0x99, 0x99,0xFF),
+                Color.FromRgb(0xFF, 0x66,0xCC),
+                Color.FromRgb(0xCC, 0xFF,0x66),
+                Color.FromRgb(0x66, 0xCC,0xFF),
+                Color.FromRgb(0xFF, 0x33,0x7F),
+                Color.FromRgb(0x7F, 0xFF,0x33),
+                Color.FromRgb(0x33, 0x7F,0xFF),
+                Color.FromRgb(0xFF, 0x19,0xB3),
+                Color.FromRgb(0xB3, 0xFF,0x19),
+                Color.FromRgb(0x19, 0xB3,0xFF),
+                Color.FromRgb(0xE6, 0xE6,0x00),
+                Color.FromRgb(0x00, 0xE6,0xE6),
+                Color.FromRgb(0xE6, 0x00,0xE6),
+                Color.FromRgb(0xE6, 0x99,00),
+                Color.FromRgb(0x00, 0x99,0xE6),
+                Color.FromRgb(0xE6, 0x00,0x99),
+                Color.FromRgb(0x99, 0xE6,00),
+                Color.FromRgb(0x00, 0xE6,0x99),
+                Color.FromRgb(0xE6, 0x66,0x66),
+                Color.FromRgb(0x66, 0xE6,0x66),
+                Color.FromRgb(0x66, 0x66,0xE6)];
+            return clrs[index];
+        }
+        #endregion Color Utilites
+    }
+}

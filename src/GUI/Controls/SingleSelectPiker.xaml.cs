@@ -1,0 +1,9 @@
+namespace BelvoFen.GUI.Controls;
+
+public partial class CustomPiker : ContentView
+{
+	public CustomPiker()
+	{
+		InitializeComponent();
+	}
+}
