@@ -9,7 +9,6 @@ using NViewer2D;
 using Mopups.Pages;
 using System.Collections.ObjectModel;
 using BelvoFen.GUI.Controls;
-using CommunityToolkit.Maui.Extensions;
 
 namespace BelvoFen.Classes.Drawing
 {

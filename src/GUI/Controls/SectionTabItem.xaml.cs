@@ -32,18 +32,28 @@ public partial class SectionTabItem : ContentView
         ((SectionTabItem)bindable).sectionGdc.BackgroundColor = (bool)newValue ? Colors.Black : Colors.Transparent;
     }
 
+    // The section's own drawing is the tab's drawable; the section redraws through the view.
     private static void OnViewer2DSectionsForBindingChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        ((SectionTabItem)bindable).Viewer2DSectionsForBinding = ((Viewer2DSections)newValue);
+        var tab = (SectionTabItem)bindable;
+        tab.sectionGdc.Drawable = (Viewer2DSections)newValue;
+        if (newValue is Viewer2DSections sections)
+            sections.mGUICtrl = tab.sectionGdc;
     }
 
-    public Viewer2DSections Viewer2DSectionsForBinding { get; private set; } = new Viewer2DSections();
+    public static readonly BindableProperty SectionIDProperty = BindableProperty.Create(nameof(SectionID), typeof(int), typeof(SectionTabItem), 0, propertyChanged: OnSectionIDChanged);
+    public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(SectionTabItem), "", propertyChanged: OnTextChanged);
+    public static readonly BindableProperty SectionColorProperty = BindableProperty.Create(nameof(SectionColor), typeof(Color), typeof(SectionTabItem), Colors.Transparent, propertyChanged: OnColorChanged);
+    public static readonly BindableProperty StichModesProperty = BindableProperty.Create(nameof(StichModes), typeof(bool), typeof(SectionTabItem), false, propertyChanged: OnStichModesChanged);
+    public static readonly BindableProperty Viewer2DSectionsForBindingProperty = BindableProperty.Create(nameof(Viewer2DSectionsForBinding), typeof(Viewer2DSections), typeof(SectionTabItem), null, propertyChanged: OnViewer2DSectionsForBindingChanged);
+
+    public Viewer2DSections Viewer2DSectionsForBinding { get => (Viewer2DSections)GetValue(Viewer2DSectionsForBindingProperty); set => SetValue(Viewer2DSectionsForBindingProperty, value); }
 
     public bool Visible { set => mainBorder.IsVisible = (bool)value; }
-    public int SectionID { set => this.BindingContext = value; }
-    public string Text { set => this.BindingContext = value; }
-    public Color SectionColor { set => this.BindingContext = value; }
-    public bool StichModes { set => this.BindingContext = value; }
+    public int SectionID { get => (int)GetValue(SectionIDProperty); set => SetValue(SectionIDProperty, value); }
+    public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+    public Color SectionColor { get => (Color)GetValue(SectionColorProperty); set => SetValue(SectionColorProperty, value); }
+    public bool StichModes { get => (bool)GetValue(StichModesProperty); set => SetValue(StichModesProperty, value); }
 
     public SectionTabItem()
 	{
@@ -57,42 +67,6 @@ public partial class SectionTabItem : ContentView
     /// <param name="e"></param>
     private void TapGestureRecognizer_Tapped(object sender, TappedEventArgs e)
     {
-        OnSectionColorPick?.Invoke(this, new ColorSections((int)mainBorder.BindingContext, (Color)sectionGdc.BackgroundColor));
-    }
-
-    /// <summary>
-    /// Triggered when user is changing/choosing color for section and allows selecting colors for section
-    /// </summary>
-    /// <param name="sender"></param>
-    /// <param name="e"></param>
-    private void TapGestureRecognizer_Tapped_1(object sender, TappedEventArgs e)
-    {
-        BindableProperty[] properties = Viewer2DSections.GetBindableProperties();
-        BindableProperty currentProperty = properties[(int)this.BindingContext];
-        Viewer2DSections parsedInstance = Viewer2DSectionsForBinding;
-        if(currentProperty != null && currentProperty.ReturnType == typeof(bool)) 
-        {
-
-            if ((bool)parsedInstance[currentProperty]!)
-            {
-                sectionGdc.BackgroundColor = Colors.Transparent;
-                parsedInstance[currentProperty] = false;
-                Logger.Write($"Trying to set: {currentProperty.ReturnType} {currentProperty.PropertyName} = {parsedInstance[currentProperty]}");
-                Viewer2DSectionsForBinding = parsedInstance;
-            }
-            else
-            {
-                sectionGdc.BackgroundColor = Colors.White;
-                parsedInstance[currentProperty] = true;
-                Logger.Write($"Trying to set: {currentProperty.ReturnType} {currentProperty.PropertyName} = {parsedInstance[currentProperty]}");
-                Viewer2DSectionsForBinding = parsedInstance;
-            }
-        }
-        else
-        {
-            OnSectionColorPick?.Invoke(this, new ColorSections(-255, Colors.Transparent));
-            parsedInstance[currentProperty!] = null;
-            Viewer2DSectionsForBinding = parsedInstance;
-        }
+        OnSectionColorPick?.Invoke(this, new ColorSections { SectionId = SectionID, SectionColor = SectionColor });
     }
 }

@@ -12,81 +12,31 @@ namespace BelvoFen.GUI.Controls;
 /// </summary>
 public partial class SideToolBar : ContentView
 {
+    public static readonly BindableProperty TabsProperty =
+        BindableProperty.Create(nameof(Tabs), typeof(List<ToolBarItemT>), typeof(SideToolBar), null, propertyChanged: OnToolBarItemsChanged);
+
+    // One icon per entry, as on the top tool bar.
     private static void OnToolBarItemsChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        ((SideToolBar)bindable).InitializeComponent();
+        var container = ((SideToolBar)bindable).mainContainer;
+        container.Children.Clear();
+        int index = 0;
+        foreach (ToolBarItemT tab in (List<ToolBarItemT>)newValue ?? new List<ToolBarItemT>())
+        {
+            var item = new TToolBarItem(index++) { Text = tab.Text, ImageSource = tab.ImageSource };
+            item.onItemClick += (sender, i) => tab.action?.Invoke(sender, i);
+            container.Children.Add(item);
+        }
     }
 
     // Array for setting buttons from
     public List<ToolBarItemT> Tabs {
-        set
-        {
-            mainContainer.BindingContext = value;
-        }
+        get => (List<ToolBarItemT>)GetValue(TabsProperty);
+        set => SetValue(TabsProperty, value);
     }
 
     public SideToolBar()
 	{
         InitializeComponent();
 	}
-
-
-    private void TToolBarItem_onItemClick0(object sender, int e)
-    {
-        fileOpenPanel.ShowFileSelector((TToolBarItem)sender);
-    }
-    private void TToolBarItem_onItemClick1(object sender, int e)
-    {
-
-    }
-    private void TToolBarItem_onItemClick2(object sender, int e)
-    {
-
-    }
-    private void TToolBarItem_onItemClick3(object sender, int e)
-    {
-
-    }
-    private void TToolBarItem_onItemClick4(object sender, int e)
-    {
-
-    }
-    private void TToolBarItem_onItemClick5(object sender, int e)
-    {
-
-    }
-    private void TToolBarItem_onItemClick6(object sender, int e)
-    {
-
-    }
-    private void TToolBarItem_onItemClick7(object sender, int e)
-    {
-
-    }
-    private void TToolBarItem_onItemClick8(object sender, int e)
-    {
-
-    }
-    private void TToolBarItem_onItemClick9(object sender, int e)
-    {
-
-    }
-    private void TToolBarItem_onItemClick10(object sender, int e)
-    {
-        aboutBtn.Opacity = 0;
-        gridBtn.Opacity = 0;
-        showPointsBtn.Opacity = 0;
-        centralBtn.Opacity = 0;
-        this.TranslationY = -10;
-        Functions.CentralObj();
-    }
-    private void TToolBarItem_onItemClick11(object sender, int e)
-    {
-        aboutBtn.Opacity = 0;
-        gridBtn.Opacity = 0;
-        showPointsBtn.Opacity = 0;
-        centralBtn.Opacity = 0;
-        this.TranslationY = -10;
-        Functions.ViewPointsFunc();
-    }
 }

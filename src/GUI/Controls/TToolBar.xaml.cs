@@ -12,17 +12,27 @@ namespace BelvoFen.GUI.Controls;
 /// </summary>
 public partial class TToolBar : ContentView
 {
+    public static readonly BindableProperty TabsProperty =
+        BindableProperty.Create(nameof(Tabs), typeof(List<ToolBarItemT>), typeof(TToolBar), null, propertyChanged: OnToolBarItemsChanged);
+
+    // One TToolBarItem per entry; a tap calls the entry's action with its index.
     private static void OnToolBarItemsChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        ((TToolBar)bindable).InitializeComponent();
+        var container = ((TToolBar)bindable).mainContainer;
+        container.Children.Clear();
+        int index = 0;
+        foreach (ToolBarItemT tab in (List<ToolBarItemT>)newValue ?? new List<ToolBarItemT>())
+        {
+            var item = new TToolBarItem(index++) { Text = tab.Text, ImageSource = tab.ImageSource };
+            item.onItemClick += (sender, i) => tab.action?.Invoke(sender, i);
+            container.Children.Add(item);
+        }
     }
 
     // Array for setting buttons from
     public List<ToolBarItemT> Tabs {
-        set
-        {
-            mainContainer.BindingContext = value;
-        }
+        get => (List<ToolBarItemT>)GetValue(TabsProperty);
+        set => SetValue(TabsProperty, value);
     }
 
     public TToolBar()

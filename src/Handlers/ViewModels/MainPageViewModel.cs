@@ -12,7 +12,6 @@ using BelvoFen.Classes.Models;
 using BelvoFen.GUI.Controls;
 using BelvoFen.Classes.Drawing;
 using TordaVio.Classes.Export;
-using BelvoFen.GUI.Popup;
 using Microsoft.Maui.Layouts;
 using BelvoFen.GUI.Viwes;
 
