@@ -61,32 +61,14 @@ namespace BelvoFen.Classes.Import
                         stitchType = NORMAL;
 
                         b1 = sr.ReadByte();
-                        if (sr.BaseStream.Position >= sr.BaseStream.Length)
-                        {
-                            break;
-                        }
-
                         b2 = sr.ReadByte();
-                        if (sr.BaseStream.Position >= sr.BaseStream.Length)
-                        {
-                            break;
-                        }
 
                         if (b1 == 0x80)
                         {
                             if ((b2 & 0x01) != 0)
                             {
                                 b1 = sr.ReadByte();
-                                if (sr.BaseStream.Position >= sr.BaseStream.Length)
-                                {
-                                    break;
-                                }
-
                                 b2 = sr.ReadByte();
-                                if (sr.BaseStream.Position >= sr.BaseStream.Length)
-                                {
-                                    break;
-                                }
                                 stitchType = COLORCHANGE;
                                 currentIndex++;
 
@@ -105,30 +87,12 @@ namespace BelvoFen.Classes.Import
                                 }
 
                                 b1 = sr.ReadByte();
-                                if (sr.BaseStream.Position >= sr.BaseStream.Length)
-                                {
-                                    break;
-                                }
-
                                 b2 = sr.ReadByte();
-                                if (sr.BaseStream.Position >= sr.BaseStream.Length)
-                                {
-                                    break;
-                                }
                             }
                             else if (b2 == 0x80)
                             {
                                 b1 = sr.ReadByte();
-                                if (sr.BaseStream.Position >= sr.BaseStream.Length)
-                                {
-                                    break;
-                                }
-
                                 b2 = sr.ReadByte();
-                                if (sr.BaseStream.Position >= sr.BaseStream.Length)
-                                {
-                                    break;
-                                }
 
                                 b1 = 0x00;
                                 b2 = 0x00;

@@ -59,7 +59,15 @@ namespace BelvoFen.Classes.Import
           (ushort) 15,
           (ushort) 16
         };
-        private static ushort[] decodeTable = new ushort[256];
+        private static ushort[] decodeTable = new ushort[256]; // pre-table, then distance table
+        private static ushort[] charTable = new ushort[4096];
+        private static byte[] ptLengths = new byte[19];
+        private static byte[] charLengths = new byte[511];
+        private static ushort[] leftTree = new ushort[2 * 511 - 1];
+        private static ushort[] rightTree = new ushort[2 * 511 - 1];
+        private static byte[] husData;
+        private static int husBitPosition;
+
         public static void LoadHUSFile(string filePath, ref List<StichPoint> stichPoints, ref List<Color> sections)
         {
             int stitchType = 0;
@@ -102,9 +110,29 @@ namespace BelvoFen.Classes.Import
                     { 
                         sr.ReadInt16();
                     }
-                    sr.ReadBytes(thumbnail_offset - palette_offset);
-                    sr.ReadBytes(stitch_count - thumbnail_offset);
-                    sr.ReadBytes(filesize - stitch_count);
+                    // The header names are shifted: stitch_offset is the record count, and
+                    // palette_offset, thumbnail_offset and stitch_count are the offsets of the
+                    // command, x and y streams.
+                    int records = Math.Min(stitch_offset, 800000);
+                    fs.Seek(palette_offset, SeekOrigin.Begin);
+                    byte[] commands = HusExpand(sr.ReadBytes(thumbnail_offset - palette_offset), records);
+                    byte[] xValues = HusExpand(sr.ReadBytes(stitch_count - thumbnail_offset), records);
+                    byte[] yValues = HusExpand(sr.ReadBytes(filesize - stitch_count), records);
+                    int count = Math.Min(commands.Length, Math.Min(xValues.Length, yValues.Length));
+                    for (int i = 0; i < count && commands[i] != 0x90; i++)
+                    {
+                        stitchType = husDecodeStitchType(commands[i]);
+                        if (stitchType == COLORCHANGE)
+                        {
+                            currentIndex++;
+                            section = MakeRandomColor(currentIndex % 39);
+                            sections.Add(section);
+                            sectionIndex++;
+                        }
+                        x += husDecodeByte(xValues[i]);
+                        y += husDecodeByte(yValues[i]);
+                        stichPoints.Add(new StichPoint { pointType = stitchType, x = (int)x, y = (int)y, pointColor = section, colorMapIndex = sectionIndex });
+                    }
                 }
                 catch (Exception e)
                 {
@@ -135,6 +163,7 @@ namespace BelvoFen.Classes.Import
                 case 0x80: return NORMAL;
                 case 0x81: return NEEDLEUP;
                 case 0x84: return COLORCHANGE;
+                case 0x88: return TRIM;
                 default: return NORMAL;
             };
         }
@@ -142,6 +171,144 @@ namespace BelvoFen.Classes.Import
         {
             int nval = (sbyte)b;
             return nval;
+        }
+
+        // Expands one stream (LZH style, bits MSB first). Each block is a 16-bit token count, the
+        // pre-table, the char table and the distance table, then the tokens: below 256 a literal
+        // byte, 510 the end, else (token - 253) bytes copied from (distance + 1) bytes back.
+        public static byte[] HusExpand(byte[] data, int size)
+        {
+            husData = data;
+            husBitPosition = 0;
+            mStatus = 0;
+            byte[] output = new byte[size];
+            int length = 0;
+            int blockLeft = 0;
+            while (length < size && husBitPosition < data.Length * 8)
+            {
+                if (blockLeft <= 0)
+                {
+                    blockLeft = HusGetBits(16);
+                    HusReadLengths(19, 3);
+                    HusReadCharLengths();
+                    HusReadLengths(15, -1);
+                    if (mStatus < 0)
+                    {
+                        break;
+                    }
+                }
+                blockLeft--;
+                int token = HusDecodeSymbol(charTable, 12, 511, charLengths);
+                if (token < 256)
+                {
+                    output[length++] = (byte)token;
+                }
+                else if (token == 510)
+                {
+                    break;
+                }
+                else
+                {
+                    int distance = HusDecodeSymbol(decodeTable, 8, 15, ptLengths);
+                    if (distance != 0)
+                    {
+                        distance = (1 << (distance - 1)) + HusGetBits(distance - 1);
+                    }
+                    for (int from = length - distance - 1, n = token - 253; n > 0 && length < size; n--)
+                    {
+                        output[length++] = output[from++];
+                    }
+                }
+            }
+            Array.Resize(ref output, length);
+            return output;
+        }
+
+        // Code lengths of the pre-table (19 entries, 2-bit zero run after the third) or of the
+        // distance table (15 entries): 5-bit count (0: one value, every code 0 bits long), then
+        // 3 bits each, where 7 is followed by one more per 1 bit.
+        private static void HusReadLengths(int nchar, int special)
+        {
+            int count = HusGetBits(5);
+            Array.Clear(ptLengths);
+            if (count == 0)
+            {
+                Array.Fill(decodeTable, (ushort)HusGetBits(5));
+                return;
+            }
+            for (int i = 0; i < count;)
+            {
+                int bitLength = HusPeekBits() >> 13;
+                for (int mask = 1 << 12; bitLength >= 7 && (HusPeekBits() & mask) != 0; mask >>= 1)
+                {
+                    bitLength++;
+                }
+                husBitPosition += bitLength < 7 ? 3 : bitLength - 3;
+                ptLengths[i++] = (byte)bitLength;
+                if (i == special)
+                {
+                    i += HusGetBits(2);
+                }
+            }
+            HusExpand_258(nchar, ptLengths, 8, decodeTable, 256);
+        }
+
+        // Char code lengths, coded with the pre-table: 0 is one zero, 1 is 3 + 4 bits zeros,
+        // 2 is 20 + 9 bits zeros, n > 2 is length n - 2. A 9-bit count of 0 means one value.
+        private static void HusReadCharLengths()
+        {
+            int count = HusGetBits(9);
+            Array.Clear(charLengths);
+            if (count == 0)
+            {
+                Array.Fill(charTable, (ushort)HusGetBits(9));
+                return;
+            }
+            for (int i = 0; i < count;)
+            {
+                int c = HusDecodeSymbol(decodeTable, 8, 19, ptLengths);
+                if (c > 2)
+                {
+                    charLengths[i++] = (byte)(c - 2);
+                }
+                else
+                {
+                    i += c == 0 ? 1 : c == 1 ? HusGetBits(4) + 3 : HusGetBits(9) + 20;
+                }
+            }
+            HusExpand_258(511, charLengths, 12, charTable, 4096);
+        }
+
+        // Codes longer than the table's bits continue in the left/right tree (one bit a node).
+        private static int HusDecodeSymbol(ushort[] table, int tableBits, int nchar, byte[] lengths)
+        {
+            int bits = HusPeekBits();
+            int symbol = table[bits >> (16 - tableBits)];
+            for (int mask = 1 << (15 - tableBits); symbol >= nchar; mask >>= 1)
+            {
+                symbol = (bits & mask) != 0 ? rightTree[symbol] : leftTree[symbol];
+            }
+            husBitPosition += lengths[symbol];
+            return symbol;
+        }
+
+        // The next 16 bits of the stream (zeros past its end).
+        private static int HusPeekBits()
+        {
+            int index = husBitPosition >> 3;
+            int value = 0;
+            for (int i = 0; i < 3; i++)
+            {
+                value = (value << 8) | (index + i < husData.Length ? husData[index + i] : 0);
+            }
+            return (value >> (8 - (husBitPosition & 7))) & 0xFFFF;
+        }
+
+        private static int HusGetBits(int count)
+        {
+            int value = HusPeekBits() >> (16 - count);
+            husBitPosition += count;
+            return value;
         }
 
         public static void HusExpand_258(int _259, byte[] _260, int _261, ushort[] _262, ushort _263)
@@ -181,7 +348,8 @@ namespace BelvoFen.Classes.Import
                 local_uint++;
             }
 
-            if ((uint)cumulativeTotalArray_268[17] != 65536U)
+            /* complete code lengths fill the 16-bit code space, so the ushort total wraps to 0 */
+            if ((uint)cumulativeTotalArray_268[17] != 0U)
             {
                 mStatus = -1;
                 return;
@@ -213,6 +381,7 @@ namespace BelvoFen.Classes.Import
                 }
             }
 
+            uint nextNode = (uint)_259;
             symbol = 0;
             while ((long)symbol < _259)
             {
@@ -233,6 +402,25 @@ namespace BelvoFen.Classes.Import
                             _262[(uint)local_uint] = (ushort)symbol;
                             local_uint++;
                         }
+                    }
+                    else
+                    {
+                        /* longer codes: a tree below the table entry, one node per further bit */
+                        uint code = (uint)cumulativeTotalArray_268[(uint)local_uint1];
+                        ushort[] node = _262;
+                        uint nodeIndex = code >> (int)shift;
+                        for (uint k = local_uint1 - (uint)_261; k != 0; k--)
+                        {
+                            if (node[nodeIndex] == 0)
+                            {
+                                leftTree[nextNode] = rightTree[nextNode] = 0;
+                                node[nodeIndex] = (ushort)nextNode++;
+                            }
+                            nodeIndex = node[nodeIndex];
+                            node = (code & (1U << (15 - _261))) != 0 ? rightTree : leftTree;
+                            code <<= 1;
+                        }
+                        node[nodeIndex] = (ushort)symbol;
                     }
                     cumulativeTotalArray_268[(uint)local_uint1] = (ushort)num3;
                 }

@@ -58,16 +58,8 @@ namespace BelvoFen.Classes.Import
                         }
 
                         pointType = PCSImport.NORMAL;
-                        var bytes = new byte[9];
-                        for (int i = 0; i < 9; i++)
-                        {
-                            if (fs.Position >= fs.Length)
-                            {
-                                break;
-                            }
-                            bytes[i] = binReader.ReadByte();
-                        }
-                        if (fs.Position >= fs.Length)
+                        var bytes = binReader.ReadBytes(9);
+                        if (bytes.Length < 9)
                         {
                             break;
                         }
@@ -88,6 +80,10 @@ namespace BelvoFen.Classes.Import
                         }
                         else
                         {
+                            if ((bytes[0x08] & 0x04) != 0)
+                            {
+                                pointType = TRIM;
+                            }
                             x = pcsDecode(bytes[1], bytes[2], bytes[3]);
                             y = pcsDecode(bytes[5], bytes[6], bytes[7]);
                         }

@@ -84,7 +84,7 @@ public class PESImport
                         StichPoint stichPoint = new StichPoint();
                         stichPoint.pointType = nCode;
                         stichPoint.x = (int)x_pos;
-                        stichPoint.y = (int)y_pos;
+                        stichPoint.y = (int)(-1.0f * y_pos);
                         stichPoint.pointColor = color;
                         stichPoint.colorMapIndex = colorMapIndex;
                         stichPoints.Add(stichPoint);

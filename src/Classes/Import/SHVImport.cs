@@ -8,8 +8,6 @@ using Microsoft.Maui.Graphics;
 using System.Runtime.ExceptionServices;
 using Microsoft.Maui.HotReload;
 using BelvoFen.Classes.Drawing;
-using BelvoFen.ViewModels;
-using BelvoFen.Controls;
 
 
 
@@ -128,7 +126,7 @@ namespace BelvoFen.Classes.Import
                                         {
                                             pointType = inPointType,
                                             x = (int)xPos,
-                                            y = (int)yPos,
+                                            y = (int)(-1f * yPos),
                                             pointColor = sectionColor,
                                             colorMapIndex = colorIndex
                                         };

@@ -8,8 +8,6 @@ using static System.Runtime.InteropServices.JavaScript.JSType;
 using System.Runtime.ExceptionServices;
 using Microsoft.Maui.HotReload;
 using BelvoFen.Classes.Drawing;
-using BelvoFen.ViewModels;
-using BelvoFen.Controls;
 
 
 

@@ -7,8 +7,6 @@ using static System.Runtime.InteropServices.JavaScript.JSType;
 using System.Runtime.ExceptionServices;
 using Microsoft.Maui.HotReload;
 using BelvoFen.Classes.Drawing;
-using BelvoFen.ViewModels;
-using BelvoFen.Controls;
 
 
 
@@ -45,7 +43,7 @@ namespace BelvoFen.Classes.Import
                     while (fileStream.Position < fileStream.Length)
                     {
                         stitchCount++;
-                        if (stitchCount > 20000)
+                        if (stitchCount > 800000)
                         {
                             break;
                         }
