@@ -15,18 +15,10 @@ public partial class SideToolBar : ContentView
     public static readonly BindableProperty TabsProperty =
         BindableProperty.Create(nameof(Tabs), typeof(List<ToolBarItemT>), typeof(SideToolBar), null, propertyChanged: OnToolBarItemsChanged);
 
-    // One icon per entry, as on the top tool bar.
+    // One icon per entry, built as on the top tool bar.
     private static void OnToolBarItemsChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        var container = ((SideToolBar)bindable).mainContainer;
-        container.Children.Clear();
-        int index = 0;
-        foreach (ToolBarItemT tab in (List<ToolBarItemT>)newValue ?? new List<ToolBarItemT>())
-        {
-            var item = new TToolBarItem(index++) { Text = tab.Text, ImageSource = tab.ImageSource };
-            item.onItemClick += (sender, i) => tab.action?.Invoke(sender, i);
-            container.Children.Add(item);
-        }
+        TToolBar.BuildItems(((SideToolBar)bindable).mainContainer, (List<ToolBarItemT>)newValue);
     }
 
     // Array for setting buttons from

@@ -15,13 +15,17 @@ public partial class TToolBar : ContentView
     public static readonly BindableProperty TabsProperty =
         BindableProperty.Create(nameof(Tabs), typeof(List<ToolBarItemT>), typeof(TToolBar), null, propertyChanged: OnToolBarItemsChanged);
 
-    // One TToolBarItem per entry; a tap calls the entry's action with its index.
     private static void OnToolBarItemsChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        var container = ((TToolBar)bindable).mainContainer;
+        BuildItems(((TToolBar)bindable).mainContainer, (List<ToolBarItemT>)newValue);
+    }
+
+    // One TToolBarItem per entry; a tap calls the entry's action with its index.
+    internal static void BuildItems(Layout container, List<ToolBarItemT> tabs)
+    {
         container.Children.Clear();
         int index = 0;
-        foreach (ToolBarItemT tab in (List<ToolBarItemT>)newValue ?? new List<ToolBarItemT>())
+        foreach (ToolBarItemT tab in tabs ?? new List<ToolBarItemT>())
         {
             var item = new TToolBarItem(index++) { Text = tab.Text, ImageSource = tab.ImageSource };
             item.onItemClick += (sender, i) => tab.action?.Invoke(sender, i);
