@@ -219,7 +219,7 @@ public class Viewer2D : IDrawable
         var stichsSection = new List<StichLine>();
         int nTempCount = 0;
 
-        for (int i = 0; i < pointsRender.Count - 1; i++)
+        for (int i = 0; i < pointsRender.Count; i++)
         {
             var mLineColor = pointsRender[i].mLine.color;
             if (mLineColor != currentSectionColor)
@@ -681,7 +681,7 @@ public class Viewer2DSections : IDrawable
         pointsRender.AddRange(_pointsRender);
         mDrawStichLineList.Clear();
         _color = pointsRender[0].mLine.color;
-        for (int i = 0; i < pointsRender.Count - 1; i++)
+        for (int i = 0; i < pointsRender.Count; i++)
         {
             var mStichLine = new StichLine()
             {

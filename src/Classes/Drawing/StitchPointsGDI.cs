@@ -604,8 +604,6 @@ namespace BelvoFen.Classes.Drawing
             zoom = 0.5f;
             originX = 0;
             originY = 0;
-            area = 0;
-            _def_scale = 0;
         }
 
         public void RotatePoints(bool forward)

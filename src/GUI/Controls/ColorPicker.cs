@@ -208,5 +208,6 @@ public partial class ColorPicker : ContentView
         selectedColor = Color.FromHsv(value, bar2.ColorValue, bar3.ColorValue);
         brush.Color = selectedColor;
         selectedColorRect.Fill = brush;
+        rgbLabel.Text = $"R={(int)(selectedColor.Red * 255)} G={(int)(selectedColor.Green * 255)} B={(int)(selectedColor.Blue * 255)}";
     }
 }

@@ -139,6 +139,8 @@ namespace BelvoFen.Handlers.ViewModels
 
             m_Viewer2D.mGUICtrl = gdc;
             m_Viewer2D.OptimizeEdgeDrawing = mMainPageDlg.mSettingsDlg.OptimizeEdgeDrawing;
+            // The dialog's switches are read when it closes, after the user has changed them.
+            mMainPageDlg.mSettingsDlg.Disappearing += (s, e) => m_Viewer2D.OptimizeEdgeDrawing = mMainPageDlg.mSettingsDlg.OptimizeEdgeDrawing;
 
                 _timer = Application.Current.Dispatcher.CreateTimer();
                 _timer.Interval = TimeSpan.FromSeconds(1);
@@ -199,6 +201,7 @@ namespace BelvoFen.Handlers.ViewModels
             zoomSlider.Minimum = 0;
             zoomSlider.Maximum = nSliderRange;
             zoomSlider.Value = (double)nSliderRange / 2.0;
+            sliderPrevPos = zoomSlider.Value;
             zoomSlider.ValueChanged += mMainPageDlg.Slider_ValueChanged;
            
             showPoints = false;
@@ -207,7 +210,6 @@ namespace BelvoFen.Handlers.ViewModels
         public async void OnSettingsClicked(object sender, EventArgs e)
         {
             await mMainPageDlg.Navigation.PushAsync(mMainPageDlg.mSettingsDlg);
-            m_Viewer2D.OptimizeEdgeDrawing = mMainPageDlg.mSettingsDlg.OptimizeEdgeDrawing;
         }
 
         /// <summary>
@@ -907,7 +909,6 @@ namespace BelvoFen.Handlers.ViewModels
                         if (pointsList.Count() == 0)
                         {
                             _ = Application.Current.MainPage.DisplayAlert("Information", "The file could not be opened. It appears to be damaged or corrupted. Please try another file.", "OK");
-                            _ = Application.Current.MainPage.DisplayAlert("Information", "The file could not be opened. It appears to be damaged or corrupted. Please try another file.", "OK");
                             return result;
                         }
                     }
@@ -1008,7 +1009,6 @@ namespace BelvoFen.Handlers.ViewModels
                         if (pointsList.Count() == 0)
                         {
                             _ = Application.Current.MainPage.DisplayAlert("Information", "The file could not be opened. It appears to be damaged or corrupted. Please try another file.", "OK");
-                            _ = Application.Current.MainPage.DisplayAlert("Information", "The file could not be opened. It appears to be damaged or corrupted. Please try another file.", "OK");
                             return result;
                         }
                     }
@@ -1094,6 +1094,7 @@ namespace BelvoFen.Handlers.ViewModels
                     zoomSlider.Minimum = 0;
                     zoomSlider.Maximum = nSliderRange;
                     zoomSlider.Value = (double)nSliderRange / 2.0;
+                    sliderPrevPos = zoomSlider.Value;
                     zoomSlider.ValueChanged += mMainPageDlg.Slider_ValueChanged;
 
                     var bounds = gdc.Bounds;
@@ -1171,6 +1172,7 @@ namespace BelvoFen.Handlers.ViewModels
             zoomSlider.Minimum = 0;
             zoomSlider.Maximum = nSliderRange;
             zoomSlider.Value = (double)nSliderRange / 2.0;
+            sliderPrevPos = zoomSlider.Value;
             zoomSlider.ValueChanged += mMainPageDlg.Slider_ValueChanged;
         }
 
