@@ -57,24 +57,25 @@ namespace CommunityToolkit.Maui.Storage
     {
         public static IFileSaver Default { get; } = new FileSaver();
 
-        public async Task<FileSaverResult> SaveAsync(string fileName, Stream stream, CancellationToken cancellationToken = default)
+        public Task<FileSaverResult> SaveAsync(string fileName, Stream stream, CancellationToken cancellationToken = default)
         {
             Console.WriteLine($"[file saver] {fileName} - folder?");
             string? folder = Console.In.ReadLine()?.Trim();
             if (string.IsNullOrEmpty(folder))
-                return new FileSaverResult(null, new OperationCanceledException("Saving was cancelled."));
+                return Task.FromResult(new FileSaverResult(null, new OperationCanceledException("Saving was cancelled.")));
 
+            // Written before returning, as the dialog closes only once the file is there.
             try
             {
                 string path = Path.Combine(folder, fileName);
                 stream.Position = 0;
-                await using var file = File.Create(path);
-                await stream.CopyToAsync(file, cancellationToken);
-                return new FileSaverResult(path, null);
+                using var file = File.Create(path);
+                stream.CopyTo(file);
+                return Task.FromResult(new FileSaverResult(path, null));
             }
             catch (Exception ex)
             {
-                return new FileSaverResult(null, ex);
+                return Task.FromResult(new FileSaverResult(null, ex));
             }
         }
     }

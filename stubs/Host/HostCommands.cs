@@ -14,7 +14,16 @@ public sealed partial class HostApp
         ["press"] = "Pressed", ["move"] = "Moved", ["release"] = "Released", ["enter"] = "Entered", ["exit"] = "Exited",
     };
 
-    /// <summary>Runs one command line; false after `quit`.</summary>
+    /// <summary>Set when the app quits (Application.Quit).</summary>
+    public bool HasQuit { get; private set; }
+
+    internal void Quit()
+    {
+        HasQuit = true;
+        Console.WriteLine("[host] quit");
+    }
+
+    /// <summary>Runs one command line; false after `quit` or once the app has quit.</summary>
     public bool Execute(string line)
     {
         var words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
@@ -26,7 +35,7 @@ public sealed partial class HostApp
         else if (command != "")
             Ui.Run(() => Run(command, rest));
         Refresh();
-        return true;
+        return !HasQuit;
     }
 
     void Run(string command, string rest)
@@ -44,7 +53,8 @@ public sealed partial class HostApp
                 Menu(a);
                 break;
             case ("pointer", 4) when PointerEvents.TryGetValue(a[1], out var name):
-                Pointer(Target(a[0]), name, Number(a[2]), Number(a[3]));
+                var (view, at) = Receiver<PointerGestureRecognizer>(Target(a[0]), new Point(Number(a[2]), Number(a[3])));
+                Pointer(view, name, at.X, at.Y);
                 break;
             case ("doubletap", 3):
                 DoubleTap(Target(a[0]), Number(a[1]), Number(a[2]));
@@ -53,7 +63,7 @@ public sealed partial class HostApp
                 Pinch(Target(a[0]), Number(a[1]), Number(a[2]), Number(a[3]));
                 break;
             case ("pan", 3):
-                Pan(Target(a[0]), Number(a[1]), Number(a[2]));
+                Pan(Receiver<PanGestureRecognizer>(Target(a[0]), null).View, Number(a[1]), Number(a[2]));
                 break;
             case ("set", > 1):
                 Set(Target(a[0]), rest[a[0].Length..].Trim());
@@ -85,7 +95,9 @@ public sealed partial class HostApp
             button.SendClicked();
         else if (target is MenuItem item)
             ((IMenuItemController)item).Activate();
-        else if (Ancestors((Element)target).OfType<View>().FirstOrDefault(v => Recognizers<TapGestureRecognizer>(v).Count > 0) is { } view)
+        else if ((Ancestors((Element)target).OfType<View>().FirstOrDefault(v => Recognizers<TapGestureRecognizer>(v).Count > 0)
+                  ?? (target is View named ? Receiver<TapGestureRecognizer>(named, null).View : null)) is { } view
+                 && Recognizers<TapGestureRecognizer>(view).Count > 0)
             Taps(view, view.Width / 2, view.Height / 2, 1);
         else
             throw new HostException($"\"{what}\" cannot be tapped");
@@ -126,6 +138,18 @@ public sealed partial class HostApp
         var at = Origin(view).Offset(x, y);
         return relativeTo is Element e ? at.Offset(-Origin(e).X, -Origin(e).Y) : at;
     };
+
+    /// <summary>The view that gets a gesture on the named view, as a platform hit-tests: the view itself
+    /// if it has the recognizer, else the innermost shown view inside it that has one (under the point,
+    /// when there is one), with the point made relative to it.</summary>
+    static (View View, Point At) Receiver<T>(View view, Point? at)
+    {
+        var onWindow = Origin(view).Offset(at?.X ?? 0, at?.Y ?? 0);
+        var inner = Recognizers<T>(view).Count > 0 ? view : Walk(view).OfType<View>().LastOrDefault(v =>
+            IsShown(v) && Recognizers<T>(v).Count > 0 && (at == null || new Rect(Origin(v), new Size(v.Width, v.Height)).Contains(onWindow)));
+        return inner == null || inner == view ? (view, at ?? Point.Zero)
+            : (inner, new Point(onWindow.X - Origin(inner).X, onWindow.Y - Origin(inner).Y));
+    }
 
     static List<T> Recognizers<T>(View view) => view.GestureRecognizers.OfType<T>().ToList();
 

@@ -196,7 +196,8 @@ sealed class HostServices(IServiceProvider app) : IServiceProvider, IKeyedServic
 /// <summary>The handler of the application and the window: a platform object and nothing else.</summary>
 sealed class HostElementHandler : ElementHandler<IElement, object>
 {
-    public HostElementHandler(IMauiContext context) : base(new PropertyMapper<IElement, HostElementHandler>())
+    public HostElementHandler(IMauiContext context) : base(new PropertyMapper<IElement, HostElementHandler>(),
+        new CommandMapper<IElement, HostElementHandler> { ["Terminate"] = (_, _, _) => HostApp.Current?.Quit() })
         => SetMauiContext(context);
 
     protected override object CreatePlatformElement() => new();

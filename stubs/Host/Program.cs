@@ -1,5 +1,5 @@
 // Stand-in for the platform: the exe's entry point. Starts TordaVio and runs the typed commands read
-// from standard input, one a line, until `quit` or the end of input.
+// from standard input, one a line, until `quit`, the app quits, or the end of input.
 namespace Host;
 
 public static class Program
