@@ -202,16 +202,19 @@ public class SectionColourTests
     }
 
     [Fact]
-    public void SwapButtonSlidesAcross()
+    public void SwapButtonSlidesThePanelIn()
     {
         using var app = new AppSession();
         var swap = app.Find<View>("swapBtn");
+        var panel = app.Find<View>("mainBorder");
+        Assert.Equal(350, panel.TranslationX);
 
         app.Run("tap ⇄");
-        for (int i = 0; i < 30 && swap.TranslationX != -350; i++)
+        for (int i = 0; i < 30 && (swap.TranslationX != -350 || panel.TranslationX != 0); i++)
             app.Run("wait 100");
 
         Assert.Equal(-350, swap.TranslationX);
+        Assert.Equal(0, panel.TranslationX);
     }
 
     [Fact]
