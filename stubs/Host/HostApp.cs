@@ -1,6 +1,8 @@
 // Stand-in for the platform: starts TordaVio as an iOS AppDelegate would (MauiProgram, the IApplication,
 // a window from CreateWindow), gives the app, window, pages and views stand-in handlers, lays out the
 // shown page at the window size and finds its elements for the typed commands (HostCommands.cs).
+using System.Numerics;
+
 namespace Host;
 
 public sealed partial class HostApp : IDisposable
@@ -121,25 +123,48 @@ public sealed partial class HostApp : IDisposable
 
     public T Find<T>(string name) where T : Element => Find(name) as T;
 
-    /// <summary>Whether the element and all its ancestors are visible (and not fully transparent).</summary>
-    public static bool IsShown(Element element)
+    /// <summary>Whether the element and all its ancestors are visible (and not fully transparent), and
+    /// the element does not end wholly outside the window.</summary>
+    public bool IsShown(Element element)
     {
         for (var e = element; e != null && e is not Page; e = e.Parent)
             if (e is VisualElement { IsVisible: false } or VisualElement { Opacity: <= 0 })
                 return false;
-        return true;
+        if (element is not VisualElement view)
+            return true;
+        var transform = Transform(view);
+        var corners = new[] { Point.Zero, new(view.Width, 0), new(0, view.Height), new(view.Width, view.Height) }
+            .Select(corner => Map(transform, corner)).ToList();
+        return corners.Max(c => c.X) >= 0 && corners.Max(c => c.Y) >= 0
+            && corners.Min(c => c.X) < WindowSize.Width && corners.Min(c => c.Y) < WindowSize.Height;
     }
 
-    /// <summary>Where the element's top-left corner is in the window.</summary>
-    public static Point Origin(Element element)
+    /// <summary>From the element's own coordinates to the window's: its place in its parent, then its
+    /// Scale and Rotation about its anchor and its TranslationX/Y, then the same of each ancestor.</summary>
+    public static Matrix3x2 Transform(Element element)
     {
-        double x = 0, y = 0;
+        var transform = Matrix3x2.Identity;
         for (var e = element; e != null && e is not Page; e = e.Parent)
             if (e is VisualElement v)
             {
-                x += v.X;
-                y += v.Y;
+                var anchor = new Vector2((float)(v.AnchorX * v.Width), (float)(v.AnchorY * v.Height));
+                transform *= Matrix3x2.CreateScale((float)(v.Scale * v.ScaleX), (float)(v.Scale * v.ScaleY), anchor)
+                    * Matrix3x2.CreateRotation((float)(v.Rotation * Math.PI / 180), anchor)
+                    * Matrix3x2.CreateTranslation((float)(v.X + v.TranslationX), (float)(v.Y + v.TranslationY));
             }
-        return new Point(x, y);
+        return transform;
     }
+
+    static Point Map(Matrix3x2 transform, Point point)
+    {
+        var mapped = Vector2.Transform(new Vector2((float)point.X, (float)point.Y), transform);
+        return new Point(mapped.X, mapped.Y);
+    }
+
+    /// <summary>A point of the window in the element's own coordinates.</summary>
+    static Point ToLocal(Element element, Point onWindow) =>
+        Matrix3x2.Invert(Transform(element), out var inverse) ? Map(inverse, onWindow) : new Point(double.NaN, double.NaN);
+
+    /// <summary>Where the element's top-left corner is in the window.</summary>
+    public static Point Origin(Element element) => Map(Transform(element), Point.Zero);
 }

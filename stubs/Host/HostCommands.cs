@@ -89,6 +89,8 @@ public sealed partial class HostApp
             : Walk(page).FirstOrDefault(e => IsShown(e) && TextOf(e) == what)
               ?? (object)page.ToolbarItems.FirstOrDefault(t => t.Text == what)
               ?? throw new HostException($"nothing shows \"{what}\"");
+        if (target is VisualElement shown && !IsShown(shown))
+            throw new HostException($"\"{what}\" is not on screen");
         if (target is VisualElement { IsEnabled: false })
             throw new HostException($"\"{what}\" is disabled");
         if (target is IButtonController button)
@@ -135,20 +137,19 @@ public sealed partial class HostApp
     /// the window when it is null.</summary>
     static Func<IElement, Point?> PositionOn(View view, double x, double y) => relativeTo =>
     {
-        var at = Origin(view).Offset(x, y);
-        return relativeTo is Element e ? at.Offset(-Origin(e).X, -Origin(e).Y) : at;
+        var at = Map(Transform(view), new Point(x, y));
+        return relativeTo is Element e ? ToLocal(e, at) : at;
     };
 
     /// <summary>The view that gets a gesture on the named view, as a platform hit-tests: the view itself
     /// if it has the recognizer, else the innermost shown view inside it that has one (under the point,
     /// when there is one), with the point made relative to it.</summary>
-    static (View View, Point At) Receiver<T>(View view, Point? at)
+    (View View, Point At) Receiver<T>(View view, Point? at)
     {
-        var onWindow = Origin(view).Offset(at?.X ?? 0, at?.Y ?? 0);
+        var onWindow = Map(Transform(view), at ?? Point.Zero);
         var inner = Recognizers<T>(view).Count > 0 ? view : Walk(view).OfType<View>().LastOrDefault(v =>
-            IsShown(v) && Recognizers<T>(v).Count > 0 && (at == null || new Rect(Origin(v), new Size(v.Width, v.Height)).Contains(onWindow)));
-        return inner == null || inner == view ? (view, at ?? Point.Zero)
-            : (inner, new Point(onWindow.X - Origin(inner).X, onWindow.Y - Origin(inner).Y));
+            IsShown(v) && Recognizers<T>(v).Count > 0 && (at == null || new Rect(Point.Zero, new Size(v.Width, v.Height)).Contains(ToLocal(v, onWindow))));
+        return inner == null || inner == view ? (view, at ?? Point.Zero) : (inner, ToLocal(inner, onWindow));
     }
 
     static List<T> Recognizers<T>(View view) => view.GestureRecognizers.OfType<T>().ToList();
@@ -219,44 +220,59 @@ public sealed partial class HostApp
     }
 
     /// <summary>Prints the current page's type and the texts it shows, in order, and writes the screen
-    /// as an SVG file (TORDAVIO_HOME or the temp folder, screen.svg); returns what it printed.</summary>
+    /// as an SVG file (screen.svg beside the preferences); returns what it printed. As a platform draws an
+    /// invalidated view again, the screen is drawn again while a drawing asks for it (a few times at most).</summary>
     public string Show()
     {
         string printed = null;
         Ui.Run(() =>
         {
             var page = CurrentPage;
-            var text = new StringBuilder().AppendLine($"[page] {page.GetType().Name}");
-            var svg = new SvgCanvas(WindowSize);
-            foreach (var top in page.MenuBarItems)
-                text.AppendLine($"[menu] {top.Text}");
-            foreach (var item in page.ToolbarItems)
-                text.AppendLine($"[toolbar] {item.Text}");
-            foreach (var element in Walk(page).Where(IsShown).OfType<VisualElement>())
+            var handlers = Walk(page).OfType<GraphicsView>().Select(g => g.Handler).OfType<HostViewHandler>().ToList();
+            StringBuilder text;
+            SvgCanvas svg;
+            int passes = 0;
+            do
             {
-                var bounds = new Rect(Origin(element), element.Bounds.Size);
-                switch (element)
-                {
-                    case GraphicsView graphics:
-                        svg.Draw(graphics, bounds);
-                        break;
-                    case Entry entry:
-                        text.AppendLine($"[entry] {entry.Text}");
-                        svg.Text(entry.Text ?? "", bounds, true);
-                        break;
-                    case Label or Button when TextOf(element) is { Length: > 0 } shown:
-                        text.AppendLine($"[{(element is Button ? "button" : "label")}] {shown}");
-                        svg.Text(shown, bounds, element is Button);
-                        break;
-                }
+                handlers.ForEach(handler => handler.Invalidated = false);
+                (text, svg) = Draw(page);
             }
-            string home = Environment.GetEnvironmentVariable("TORDAVIO_HOME");
-            string path = Path.Combine(string.IsNullOrEmpty(home) ? Path.GetTempPath() : home, "screen.svg");
+            while (++passes < 5 && handlers.Any(handler => handler.Invalidated));
+            string path = Path.Combine(Essentials.Home, "screen.svg");
             svg.Save(path);
             printed = text.AppendLine($"[show] {path}").ToString();
             Console.Write(printed);
         });
         return printed;
+    }
+
+    (StringBuilder Text, SvgCanvas Svg) Draw(Page page)
+    {
+        var text = new StringBuilder().AppendLine($"[page] {page.GetType().Name}");
+        var svg = new SvgCanvas(WindowSize);
+        foreach (var top in page.MenuBarItems)
+            text.AppendLine($"[menu] {top.Text}");
+        foreach (var item in page.ToolbarItems)
+            text.AppendLine($"[toolbar] {item.Text}");
+        foreach (var element in Walk(page).Where(IsShown).OfType<VisualElement>())
+        {
+            var (transform, size) = (Transform(element), element.Bounds.Size);
+            switch (element)
+            {
+                case GraphicsView graphics:
+                    svg.Draw(graphics, transform, size);
+                    break;
+                case Entry entry:
+                    text.AppendLine($"[entry] {entry.Text}");
+                    svg.Text(entry.Text ?? "", transform, size, true);
+                    break;
+                case Label or Button when TextOf(element) is { Length: > 0 } shown:
+                    text.AppendLine($"[{(element is Button ? "button" : "label")}] {shown}");
+                    svg.Text(shown, transform, size, element is Button);
+                    break;
+            }
+        }
+        return (text, svg);
     }
 }
 

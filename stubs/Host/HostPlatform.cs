@@ -203,11 +203,16 @@ sealed class HostElementHandler : ElementHandler<IElement, object>
     protected override object CreatePlatformElement() => new();
 }
 
-/// <summary>The handler of pages and views: measures and arranges as a platform view would.</summary>
+/// <summary>The handler of pages and views: measures and arranges as a platform view would, and notes
+/// a GraphicsView's Invalidate for `show` to draw it again.</summary>
 sealed class HostViewHandler : ViewHandler<IView, object>
 {
-    public HostViewHandler(IMauiContext context) : base(new PropertyMapper<IView, HostViewHandler>())
+    public HostViewHandler(IMauiContext context) : base(new PropertyMapper<IView, HostViewHandler>(),
+        new CommandMapper<IView, HostViewHandler> { [nameof(IGraphicsView.Invalidate)] = (handler, _, _) => handler.Invalidated = true })
         => SetMauiContext(context);
+
+    /// <summary>Set when the view asks to be drawn again.</summary>
+    public bool Invalidated { get; set; }
 
     protected override object CreatePlatformView() => new();
 

@@ -25,12 +25,12 @@ sealed class SvgCanvas(Size size) : ICanvas
     readonly Stack<State> saved = new();
     State state = new();
 
-    /// <summary>The view's background and its drawable, at the view's place in the window.</summary>
-    public void Draw(GraphicsView view, Rect bounds)
+    /// <summary>The view's background and its drawable, with the view's transform to the window.</summary>
+    public void Draw(GraphicsView view, Matrix3x2 transform, Size size)
     {
         ResetState();
-        state.Transform = Matrix3x2.CreateTranslation((float)bounds.X, (float)bounds.Y);
-        var area = new RectF(0, 0, (float)bounds.Width, (float)bounds.Height);
+        state.Transform = transform;
+        var area = new RectF(0, 0, (float)size.Width, (float)size.Height);
         if (view.BackgroundColor is { } background)
         {
             FillColor = background;
@@ -47,14 +47,16 @@ sealed class SvgCanvas(Size size) : ICanvas
         ResetState();
     }
 
-    /// <summary>A label's, button's or entry's text in its bounds (framed for a button or entry).</summary>
-    public void Text(string text, Rect bounds, bool framed)
+    /// <summary>A label's, button's or entry's text in its size, with its transform to the window (framed
+    /// for a button or entry).</summary>
+    public void Text(string text, Matrix3x2 transform, Size size, bool framed)
     {
         ResetState();
-        var (x, y, w, h) = ((float)bounds.X, (float)bounds.Y, (float)bounds.Width, (float)bounds.Height);
+        state.Transform = transform;
+        var (w, h) = ((float)size.Width, (float)size.Height);
         if (framed)
-            DrawRectangle(x, y, w, h);
-        DrawString(text, x + 2, y, w - 4, h, HorizontalAlignment.Left, VerticalAlignment.Center);
+            DrawRectangle(0, 0, w, h);
+        DrawString(text, 2, 0, w - 4, h, HorizontalAlignment.Left, VerticalAlignment.Center);
     }
 
     public void Save(string path)

@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Text.RegularExpressions;
+using Host;
 
 namespace TordaVio.Tests;
 
@@ -51,7 +52,7 @@ public class FormatTests
         Assert.Equal(2, sections.Count);
         Assert.All(sections.Values, Assert.NotEmpty);
         var gdc = app.Find<GraphicsView>("gdc");
-        var ends = DrawnLineEnds(app);
+        var ends = DrawnLineEnds(app, gdc);
         Assert.Equal(2 * sections.Values.Sum(lines => lines.Count), ends.Count);
         Assert.All(ends, p => Assert.True(p.X >= 0 && p.X <= gdc.Width && p.Y >= 0 && p.Y <= gdc.Height, $"{p} outside the drawing"));
     }
@@ -103,13 +104,16 @@ public class FormatTests
     static string[] Alerts(AppSession app) =>
         app.Output.Split('\n').Where(line => line.StartsWith("[alert]")).Select(line => line.TrimEnd()).ToArray();
 
-    /// <summary>Both ends of every line the screen's SVG holds, in the drawing view's own coordinates.</summary>
-    static List<Point> DrawnLineEnds(AppSession app)
+    /// <summary>Both ends of every line the view draws in the screen's SVG, in the view's own coordinates.</summary>
+    static List<Point> DrawnLineEnds(AppSession app, GraphicsView view)
     {
         app.Host.Show();
         string svg = File.ReadAllText(Path.Combine(app.Home, "screen.svg"));
+        var at = HostApp.Origin(view);
+        string translate = string.Create(CultureInfo.InvariantCulture, $"translate({at.X:0.##} {at.Y:0.##})");
         static double N(Group g) => double.Parse(g.Value, CultureInfo.InvariantCulture);
-        return Regex.Matches(svg, @"<line x1=""([-\d.]+)"" y1=""([-\d.]+)"" x2=""([-\d.]+)"" y2=""([-\d.]+)""")
+        return Regex.Matches(svg, @"<line x1=""([-\d.]+)"" y1=""([-\d.]+)"" x2=""([-\d.]+)"" y2=""([-\d.]+)""[^>]* transform=""([^""]+)""")
+            .Where(m => m.Groups[5].Value == translate)
             .SelectMany(m => new[] { new Point(N(m.Groups[1]), N(m.Groups[2])), new Point(N(m.Groups[3]), N(m.Groups[4])) })
             .ToList();
     }

@@ -184,6 +184,7 @@ public class SectionColourTests
         using var app = Loaded();
         var strip = app.Find<CollectionView>("colorSectionsCollectionCtr");
 
+        SlidePanelIn(app);
         app.Run("set #sectionSizeSlider 100").Run("tap Vertical");
 
         Assert.Equal(100, strip.HeightRequest);
@@ -209,9 +210,7 @@ public class SectionColourTests
         var panel = app.Find<View>("mainBorder");
         Assert.Equal(350, panel.TranslationX);
 
-        app.Run("tap ⇄");
-        for (int i = 0; i < 30 && (swap.TranslationX != -350 || panel.TranslationX != 0); i++)
-            app.Run("wait 100");
+        SlidePanelIn(app);
 
         Assert.Equal(-350, swap.TranslationX);
         Assert.Equal(0, panel.TranslationX);
@@ -291,6 +290,14 @@ public class SectionColourTests
         return app;
     }
 
+    /// <summary>Taps the swap button and lets its slide end.</summary>
+    static void SlidePanelIn(AppSession app)
+    {
+        app.Run("tap ⇄");
+        for (int i = 0; i < 30 && (app.Find<View>("swapBtn").TranslationX != -350 || app.Find<View>("mainBorder").TranslationX != 0); i++)
+            app.Run("wait 100");
+    }
+
     static string Invariant(FormattableString text) => text.ToString(CultureInfo.InvariantCulture);
 
     static string Rgb(Color c) => string.Join(" ", new[] { c.Red, c.Green, c.Blue }.Select(v => Math.Round(v * 255)));
@@ -309,11 +316,9 @@ public class SectionColourTests
         return Invariant($"translate({at.X:0.##} {at.Y:0.##})");
     }
 
-    /// <summary>The screen as Show writes it; the section drawings draw their stitches on the redraw their first
-    /// draw asks for, so the screen is shown twice.</summary>
+    /// <summary>The screen as Show writes it.</summary>
     static string Svg(AppSession app)
     {
-        app.Host.Show();
         app.Host.Show();
         return File.ReadAllText(Path.Combine(app.Home, "screen.svg"));
     }
