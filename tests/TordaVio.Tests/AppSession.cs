@@ -59,6 +59,13 @@ sealed class AppSession : IDisposable
 
     public static string Sample(string name) => Path.Combine(Samples, name);
 
+    /// <summary>The SVG transform that `show` gives what the view draws (the view unturned).</summary>
+    public static string Translate(View view)
+    {
+        var at = HostApp.Origin(view);
+        return string.Create(System.Globalization.CultureInfo.InvariantCulture, $"translate({at.X:0.##} {at.Y:0.##})");
+    }
+
     public void Dispose()
     {
         Host.Dispose();

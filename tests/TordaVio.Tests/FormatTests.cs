@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Text.RegularExpressions;
-using Host;
 
 namespace TordaVio.Tests;
 
@@ -109,8 +108,7 @@ public class FormatTests
     {
         app.Host.Show();
         string svg = File.ReadAllText(Path.Combine(app.Home, "screen.svg"));
-        var at = HostApp.Origin(view);
-        string translate = string.Create(CultureInfo.InvariantCulture, $"translate({at.X:0.##} {at.Y:0.##})");
+        string translate = AppSession.Translate(view);
         static double N(Group g) => double.Parse(g.Value, CultureInfo.InvariantCulture);
         return Regex.Matches(svg, @"<line x1=""([-\d.]+)"" y1=""([-\d.]+)"" x2=""([-\d.]+)"" y2=""([-\d.]+)""[^>]* transform=""([^""]+)""")
             .Where(m => m.Groups[5].Value == translate)

@@ -248,8 +248,7 @@ public class MainPageTests
     static List<Shape> Drawn(AppSession app)
     {
         app.Host.Show();
-        var at = HostApp.Origin(app.Find<View>("gdc"));
-        string translate = string.Create(CultureInfo.InvariantCulture, $"translate({at.X:0.##} {at.Y:0.##})");
+        string translate = AppSession.Translate(app.Find<View>("gdc"));
         return Regex.Matches(File.ReadAllText(Path.Combine(app.Home, "screen.svg")), "<(line|ellipse) ([^>]*)/>")
             .Select(m => (Kind: m.Groups[1].Value, A: Regex.Matches(m.Groups[2].Value, "([a-z0-9-]+)=\"([^\"]*)\"").ToDictionary(a => a.Groups[1].Value, a => a.Groups[2].Value)))
             .Where(e => e.A["transform"] == translate)

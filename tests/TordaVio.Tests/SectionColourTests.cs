@@ -60,7 +60,7 @@ public class SectionColourTests
         Assert.Equal(Red, Picker(app).SelectedColor.ToArgbHex());
         Assert.Equal([true, false], Selected(app));
         var frame = Assert.Single(Regex.Matches(Svg(app), @"stroke=""#00008b"" stroke-width=""8"" transform=""([^""]+)"""));
-        Assert.Equal(Translate(TabView(app, 0)), frame.Groups[1].Value);
+        Assert.Equal(AppSession.Translate(TabView(app, 0)), frame.Groups[1].Value);
     }
 
     [Fact]
@@ -85,11 +85,11 @@ public class SectionColourTests
         Assert.Equal([Red, Cyan], Tabs(app).Select(t => t.SectionColor.ToArgbHex()));
         Assert.Equal([false, false], Selected(app));
         var lines = Lines(Svg(app));
-        var gdc = Translate(app.Find<View>("gdc"));
+        var gdc = AppSession.Translate(app.Find<View>("gdc"));
         foreach (var (section, colour) in new[] { (0, Red), (1, Cyan) })
             Assert.All(vm.m_Viewer2D.SectionsDictionary[section], l =>
                 Assert.Equal(colour.ToLowerInvariant(), lines[(Invariant($"{l.X1} {l.Y1} {l.X2} {l.Y2}"), gdc)]));
-        Assert.All(lines.Where(l => l.Key.Transform == Translate(TabView(app, 1))), l => Assert.Equal("#00ffff", l.Value));
+        Assert.All(lines.Where(l => l.Key.Transform == AppSession.Translate(TabView(app, 1))), l => Assert.Equal("#00ffff", l.Value));
     }
 
     [Theory]
@@ -172,7 +172,7 @@ public class SectionColourTests
         for (int i = 0; i < 2; i++)
         {
             Assert.Same(sections[i].MViewer2DSections, TabView(app, i).Drawable);
-            var drawn = lines.Where(l => l.Key.Transform == Translate(TabView(app, i))).Select(l => l.Value).ToList();
+            var drawn = lines.Where(l => l.Key.Transform == AppSession.Translate(TabView(app, i))).Select(l => l.Value).ToList();
             Assert.NotEmpty(drawn);
             Assert.All(drawn, stroke => Assert.Equal(sections[i].SectionColor.ToArgbHex().ToLowerInvariant(), stroke));
         }
@@ -309,12 +309,6 @@ public class SectionColourTests
     static List<SectionTabItem> Tabs(AppSession app) => HostApp.Walk(app.Page).OfType<SectionTabItem>().ToList();
 
     static GraphicsView TabView(AppSession app, int index) => (GraphicsView)Tabs(app)[index].FindByName("sectionGdc");
-
-    static string Translate(View view)
-    {
-        var at = HostApp.Origin(view);
-        return Invariant($"translate({at.X:0.##} {at.Y:0.##})");
-    }
 
     /// <summary>The screen as Show writes it.</summary>
     static string Svg(AppSession app)
