@@ -220,23 +220,21 @@ public sealed partial class HostApp
     }
 
     /// <summary>Prints the current page's type and the texts it shows, in order, and writes the screen
-    /// as an SVG file (screen.svg beside the preferences); returns what it printed. As a platform draws an
-    /// invalidated view again, the screen is drawn again while a drawing asks for it (a few times at most).</summary>
+    /// as an SVG file (screen.svg beside the preferences); returns what it printed. As a platform does, a
+    /// GraphicsView is drawn when it is new, resized or invalidated, and otherwise keeps its last drawing;
+    /// the screen is drawn again while a drawing asks for it (a few times at most).</summary>
     public string Show()
     {
         string printed = null;
         Ui.Run(() =>
         {
             var page = CurrentPage;
-            var handlers = Walk(page).OfType<GraphicsView>().Select(g => g.Handler).OfType<HostViewHandler>().ToList();
+            var handlers = Walk(page).OfType<GraphicsView>().Where(IsShown).Select(g => g.Handler).OfType<HostViewHandler>().ToList();
             StringBuilder text;
             SvgCanvas svg;
             int passes = 0;
             do
-            {
-                handlers.ForEach(handler => handler.Invalidated = false);
                 (text, svg) = Draw(page);
-            }
             while (++passes < 5 && handlers.Any(handler => handler.Invalidated));
             string path = Path.Combine(Essentials.Home, "screen.svg");
             svg.Save(path);
@@ -259,8 +257,13 @@ public sealed partial class HostApp
             var (transform, size) = (Transform(element), element.Bounds.Size);
             switch (element)
             {
-                case GraphicsView graphics:
-                    svg.Draw(graphics, transform, size);
+                case GraphicsView { Handler: HostViewHandler handler } graphics:
+                    if (handler.Drawing == null || handler.Invalidated || handler.DrawnSize != size)
+                    {
+                        (handler.Invalidated, handler.DrawnSize) = (false, size);
+                        handler.Drawing = svg.Record(graphics, size);
+                    }
+                    svg.Place(graphics, handler.Drawing, transform, size);
                     break;
                 case Entry entry:
                     text.AppendLine($"[entry] {entry.Text}");

@@ -204,7 +204,7 @@ sealed class HostElementHandler : ElementHandler<IElement, object>
 }
 
 /// <summary>The handler of pages and views: measures and arranges as a platform view would, and notes
-/// a GraphicsView's Invalidate for `show` to draw it again.</summary>
+/// a GraphicsView's Invalidate for `show` to draw it again; until then `show` keeps its last drawing.</summary>
 sealed class HostViewHandler : ViewHandler<IView, object>
 {
     public HostViewHandler(IMauiContext context) : base(new PropertyMapper<IView, HostViewHandler>(),
@@ -213,6 +213,10 @@ sealed class HostViewHandler : ViewHandler<IView, object>
 
     /// <summary>Set when the view asks to be drawn again.</summary>
     public bool Invalidated { get; set; }
+
+    /// <summary>A GraphicsView's last drawing and the size it was drawn in, kept until it is drawn again.</summary>
+    public List<SvgCanvas.Mark> Drawing { get; set; }
+    public Size DrawnSize { get; set; }
 
     protected override object CreatePlatformView() => new();
 

@@ -25,25 +25,42 @@ sealed class SvgCanvas(Size size) : ICanvas
     readonly Stack<State> saved = new();
     State state = new();
 
-    /// <summary>The view's background and its drawable, with the view's transform to the window.</summary>
-    public void Draw(GraphicsView view, Matrix3x2 transform, Size size)
+    /// <summary>One element a drawing wrote, with its transform.</summary>
+    public sealed record Mark(string Element, string Attributes, string Paint, string Text, Matrix3x2 Transform);
+
+    List<Mark> recording;
+
+    /// <summary>What the view's drawable draws, in the view's own coordinates, to be placed later.</summary>
+    public List<Mark> Record(GraphicsView view, Size size)
     {
         ResetState();
-        state.Transform = transform;
-        var area = new RectF(0, 0, (float)size.Width, (float)size.Height);
-        if (view.BackgroundColor is { } background)
-        {
-            FillColor = background;
-            FillRectangle(0, 0, area.Width, area.Height);
-        }
+        recording = [];
         try
         {
-            view.Drawable?.Draw(this, area);
+            view.Drawable?.Draw(this, new RectF(0, 0, (float)size.Width, (float)size.Height));
         }
         catch (Exception ex)
         {
             Ui.Report(ex);
         }
+        var drawing = recording;
+        recording = null;
+        ResetState();
+        return drawing;
+    }
+
+    /// <summary>The view's background and its last drawing, with the view's transform to the window.</summary>
+    public void Place(GraphicsView view, List<Mark> drawing, Matrix3x2 transform, Size size)
+    {
+        ResetState();
+        state.Transform = transform;
+        if (view.BackgroundColor is { } background)
+        {
+            FillColor = background;
+            FillRectangle(0, 0, (float)size.Width, (float)size.Height);
+        }
+        foreach (var mark in drawing)
+            Write(mark with { Transform = mark.Transform * transform });
         ResetState();
     }
 
@@ -80,7 +97,16 @@ sealed class SvgCanvas(Size size) : ICanvas
 
     void Add(string element, string attributes, string paint, string text = null)
     {
-        var m = state.Transform;
+        var mark = new Mark(element, attributes, paint, text, state.Transform);
+        if (recording != null)
+            recording.Add(mark);
+        else
+            Write(mark);
+    }
+
+    void Write(Mark mark)
+    {
+        var (element, attributes, paint, text, m) = mark;
         string transform = m.IsIdentity ? ""
             : m.M11 == 1 && m.M12 == 0 && m.M21 == 0 && m.M22 == 1 ? $" transform=\"translate({N(m.M31)} {N(m.M32)})\""
             : $" transform=\"matrix({N(m.M11)} {N(m.M12)} {N(m.M21)} {N(m.M22)} {N(m.M31)} {N(m.M32)})\"";
