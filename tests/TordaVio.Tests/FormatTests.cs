@@ -57,6 +57,27 @@ public class FormatTests
     }
 
     [Theory]
+    [InlineData("design.dst", 512, 160001)]
+    [InlineData("design.tap", 0, 160000)]
+    public void ALargeDesignOpensWithAllItsStitches(string name, int header, int stitches)
+    {
+        const int records = 160000;
+        using var app = new AppSession();
+        string path = Path.Combine(app.Home, name);
+        var file = Enumerable.Repeat((byte)' ', header).ToList();
+        for (int i = 0; i < records; i++)
+            file.AddRange([0x01, 0x00, 0x03]); // one unit to the right
+        file.AddRange([0x00, 0x00, 0xF3]); // end
+        File.WriteAllBytes(path, file.ToArray());
+
+        app.Open(path);
+
+        Assert.Equal(stitches, app.ViewModel.stichPoints.Count);
+        Assert.Equal(records, app.ViewModel.stichPoints[^1].x);
+        Assert.Contains($"Stitches: {stitches} ", Info(app));
+    }
+
+    [Theory]
     [InlineData("design.abc", "sample.dst", Damaged)]
     [InlineData("design.dst", null, Damaged)]
     [InlineData("design.hus", null, "Load Husqavarna Embroidery File - Under Construction TordaVio LTD.")]

@@ -35,7 +35,8 @@ namespace BelvoFen.Classes.Import
                     readBinaryReader = new BinaryReader(readFileStream);
                     readFileStream.Seek(512, SeekOrigin.Begin);
                     byte[] array = readBinaryReader.ReadBytes((int)streampos);
-                    Array.Resize<byte>(ref array, 450000);
+                    // two zero bytes, so a last record cut short reads its missing bytes as 0
+                    Array.Resize<byte>(ref array, array.Length + 2);
                     int nextArraypos = 0;
                     while (nextArraypos < streampos)
                     {
