@@ -77,6 +77,19 @@ public class FormatTests
         Assert.Contains($"Stitches: {stitches} ", Info(app));
     }
 
+    [Fact]
+    public void PltPenDownLinesWithNoPairOrSeveralPairsAllOpen()
+    {
+        using var app = new AppSession();
+        string path = Path.Combine(app.Home, "design.plt");
+        File.WriteAllText(path, "IN;\nSP1;\nPD;\nPD30,0,30,20,0,20;\nPD0,0;\nPD10,10,20,10;\nSP2;\nPU60,40;\nPD;\nPD80,40,80,60,60,60,60,40;\nPU;\nSP0;\n");
+
+        app.Open(path);
+
+        Assert.Empty(Alerts(app));
+        Assert.Equal(Block1 + " 60,40,2 " + Block2, Stitches(app));
+    }
+
     [Theory]
     [InlineData("design.abc", "sample.dst", Damaged)]
     [InlineData("design.dst", null, Damaged)]

@@ -53,25 +53,23 @@ public class PLTImport
                         double dX = 0.0;
                         if (inputSplit.StartsWith("PD"))
                         {
-                            //PenDown
-                            string[] xySplit = inputSplit.Substring(2).Split(',');
-                            if (xySplit.Length != 2)
+                            //PenDown: a stitch for each x,y pair (none when the pen only goes down)
+                            string[] xySplit = inputSplit.Substring(2).TrimEnd(';').Split(',');
+                            for (int pair = 0; pair + 1 < xySplit.Length; pair += 2)
                             {
-                                break;
-                            }
-                            string yPart = xySplit[1].TrimEnd(';');
-                            dX = double.Parse(xySplit[0], CultureInfo.InvariantCulture);
-                            double dY = double.Parse(yPart, CultureInfo.InvariantCulture);
-                            Xpos = (float)dX;
-                            Ypos = (float)dY;
+                                dX = double.Parse(xySplit[pair], CultureInfo.InvariantCulture);
+                                double dY = double.Parse(xySplit[pair + 1], CultureInfo.InvariantCulture);
+                                Xpos = (float)dX;
+                                Ypos = (float)dY;
 
-                            StichPoint stichPointPlot = new StichPoint();
-                            stichPointPlot.pointType = NORMAL;
-                            stichPointPlot.x = (int)Xpos;
-                            stichPointPlot.y = (int)Ypos;
-                            stichPointPlot.pointColor = color;
-                            stichPointPlot.colorMapIndex = colorMapIndex;
-                            stichPoints.Add(stichPointPlot);
+                                StichPoint stichPointPlot = new StichPoint();
+                                stichPointPlot.pointType = NORMAL;
+                                stichPointPlot.x = (int)Xpos;
+                                stichPointPlot.y = (int)Ypos;
+                                stichPointPlot.pointColor = color;
+                                stichPointPlot.colorMapIndex = colorMapIndex;
+                                stichPoints.Add(stichPointPlot);
+                            }
                         }
                         else if (inputSplit.StartsWith("PU"))
                         {
@@ -105,7 +103,7 @@ public class PLTImport
             }
             catch (Exception e)
             {
-
+                throw;
             }
         }
     }
