@@ -43,7 +43,7 @@ namespace BelvoFen.Classes.Import
                         if (readBinaryReader.BaseStream.Position >= readBinaryReader.BaseStream.Length)
                             break;
                         int buffer2 = (int)readBinaryReader.ReadByte();
-                        if (readBinaryReader.BaseStream.Position >= readBinaryReader.BaseStream.Length)
+                        if (byte0 == 0xF8 || byte0 == 0x91 || byte0 == 0x87)
                             break;
                         if ((byte0 & 0x20) != 0)
                             buffer2 = -buffer2;
@@ -61,17 +61,17 @@ namespace BelvoFen.Classes.Import
                             sections.Add(col);
                             colormapIndex++;
                         }
-                        if (byte0 == 0xF8 || byte0 == 0x91 || byte0 == 0x87)
-                            break;
                         xPos += buffer2;
                         yPos += buffer1;
                         var pt = new StichPoint();
                         pt.pointType = whatKind; pt.x = (int)xPos; pt.y = (int)yPos; pt.pointColor = col; pt.colorMapIndex = colormapIndex;
 
                         stichPoints.Add( pt );
+                        if (readBinaryReader.BaseStream.Position >= readBinaryReader.BaseStream.Length)
+                            break;
                     }
                 }
-                catch (Exception e) { }
+                catch (Exception e) { throw; }
                 finally
                 {
                     if (readBinaryReader != null) readBinaryReader.Dispose();
