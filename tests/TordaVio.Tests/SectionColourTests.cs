@@ -203,7 +203,7 @@ public class SectionColourTests
     }
 
     [Fact]
-    public void SwapButtonSlidesThePanelIn()
+    public void SwapButtonSlidesThePanelInAndOutAgain()
     {
         using var app = new AppSession();
         var swap = app.Find<View>("swapBtn");
@@ -214,6 +214,13 @@ public class SectionColourTests
 
         Assert.Equal(-350, swap.TranslationX);
         Assert.Equal(0, panel.TranslationX);
+
+        Slide(app, 0, 350);
+
+        Assert.Equal((0.0, 350.0), (swap.TranslationX, panel.TranslationX));
+        string shown = app.Host.Show();
+        Assert.DoesNotContain("[label] Section Size", shown);
+        Assert.Contains("[button] ⇄", shown);
     }
 
     [Fact]
@@ -290,11 +297,13 @@ public class SectionColourTests
         return app;
     }
 
-    /// <summary>Taps the swap button and lets its slide end.</summary>
-    static void SlidePanelIn(AppSession app)
+    static void SlidePanelIn(AppSession app) => Slide(app, -350, 0);
+
+    /// <summary>Taps the swap button and lets its slide end with the button and the panel at these translations.</summary>
+    static void Slide(AppSession app, double swapAt, double panelAt)
     {
         app.Run("tap ⇄");
-        for (int i = 0; i < 30 && (app.Find<View>("swapBtn").TranslationX != -350 || app.Find<View>("mainBorder").TranslationX != 0); i++)
+        for (int i = 0; i < 30 && (app.Find<View>("swapBtn").TranslationX != swapAt || app.Find<View>("mainBorder").TranslationX != panelAt); i++)
             app.Run("wait 100");
     }
 

@@ -24,8 +24,8 @@ public partial class SliderWindow : ContentView
     {
         if(swapBtn.TranslationX!=0)
         {
-            swapBtn.TranslateTo(-swapBtn.TranslationX, 0);
-            mainBorder.TranslateTo(swapBtn.TranslationX+350, 0, 250, Easing.Linear);
+            swapBtn.TranslateTo(0, 0);
+            mainBorder.TranslateTo(350, 0, 250, Easing.Linear);
         }
         else
         {
