@@ -646,9 +646,9 @@ public class Viewer2DSections : IDrawable
 
                 if (pointsRender.Count > 0)
                 {
-                    for (int i = 0; i < pointsRender.Count - 1; i++)
+                    for (int i = 0; i < pointsRender.Count; i++)
                     {
-                        ListStichPoints[i].pointColor = _color;
+                        pointsRender[i].mLine.color = _color;
 
                     }
                 }
@@ -752,7 +752,7 @@ public class Viewer2DSections : IDrawable
             {
                 Point stichPoint1 = new((float)stichSectionLine.X1, (float)stichSectionLine.Y1);
                 Point stichPoint2 = new((float)stichSectionLine.X2, (float)stichSectionLine.Y2);
-                if (dirtyRect.Contains(stichPoint1) && dirtyRect.Contains(stichPoint2))
+                if (dirtyRect.Contains(stichPoint1) || dirtyRect.Contains(stichPoint2))
                     canvas.DrawLine(stichSectionLine.X1, stichSectionLine.Y1, stichSectionLine.X2, stichSectionLine.Y2);
 
             }

@@ -179,6 +179,18 @@ public class SectionColourTests
     }
 
     [Fact]
+    public void DrawingTheTabsLeavesTheSectionsStitchesAsTheDesignHasThem()
+    {
+        using var app = Loaded();
+        var sections = app.ViewModel.ColorSections.Select(s => s.MViewer2DSections.ListStichPoints).ToList();
+
+        Svg(app);
+
+        var design = app.ViewModel.stichPoints.Select(p => (p.x, p.y));
+        Assert.Equal(design.Take(sections.Sum(s => s.Count)), sections.SelectMany(s => s).Select(p => (p.x, p.y)));
+    }
+
+    [Fact]
     public void SectionPanelSetsStripHeightAndOrientationAndResetPutsThemBack()
     {
         using var app = Loaded();

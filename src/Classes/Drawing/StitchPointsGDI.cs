@@ -226,7 +226,7 @@ namespace BelvoFen.Classes.Drawing
                 float _def_scale = 1;
 
                 ListStichPoint.Clear();
-                ListStichPoint.AddRange(_ListStichPoint);
+                ListStichPoint.AddRange(_ListStichPoint.Select(p => new StichPoint(p.x, p.y, p.pointType, p.pointColor, p.colorMapIndex)));
 
                 InvertYpoints();
                 var bounds = gdcSection.Bounds;
