@@ -205,7 +205,7 @@ public partial class ColorPicker : ContentView
             bar3.ColorValue = System.Math.Clamp(b, 0f, 1.0f);
         }
 
-        selectedColor = Color.FromHsv(value, bar2.ColorValue, bar3.ColorValue);
+        selectedColor = Color.FromHsv(bar1.ColorValue, bar2.ColorValue, bar3.ColorValue);
         brush.Color = selectedColor;
         selectedColorRect.Fill = brush;
         rgbLabel.Text = $"R={(int)(selectedColor.Red * 255)} G={(int)(selectedColor.Green * 255)} B={(int)(selectedColor.Blue * 255)}";

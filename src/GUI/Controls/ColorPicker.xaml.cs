@@ -54,8 +54,8 @@ namespace BelvoFen.GUI.Controls
                     bar1.SetHue = (float)(saturation * 0.6);
                     bar2.SetHue = hue;
 
-                    if (bar1.ColorValue < 1)
-                        bar1.ColorValue = 1;
+                    if (bar1.ColorValue < 0)
+                        bar1.ColorValue = 0;
                     else if (bar1.ColorValue > (float)(saturation * 0.6))
                         bar1.ColorValue = (float)(saturation * 0.6);
 
@@ -143,6 +143,9 @@ namespace BelvoFen.GUI.Controls
                 bar3.ColorValue = color.Blue;
             }
             catch { }
+
+            // Event for loading final color in Color Section object (in C#)
+            OnColorPick?.Invoke(this, new ColorSections(pickBtn.BindingContext as int? ?? 0, color));
         }
 
         /// <summary>
@@ -181,7 +184,7 @@ namespace BelvoFen.GUI.Controls
                     selectedColorRect.BackgroundColor = color;
                     bar1.ColorValue = saturation * 0.6f;
                     bar2.ColorValue = hue;
-                    bar3.ColorValue = hue;
+                    bar3.ColorValue = color.Blue;
 
                     rgbLabel.Text = $"R:{(int)(selectedColorRect.BackgroundColor.Red * 255)} G:{(int)(selectedColorRect.BackgroundColor.Green * 255)} B:{(int)(selectedColorRect.BackgroundColor.Blue * 255)}";
                 }
