@@ -38,8 +38,8 @@ namespace BelvoFen.Classes.Import
 
         /// <summary>
         /// Appends decoded stitches to stichPoints and one colour per section to sections. The
-        /// first section colour is added before the file is opened. A read past the end throws, the
-        /// empty catch ends loading, and any points already added stay in the list.
+        /// first section colour is added before the file is opened. A read past the end throws, and
+        /// the catch passes the exception on to the caller.
         /// </summary>
         public static void LoadCSDFile(string filePath, ref List<StichPoint> stichPoints, ref List<Color> sections)
         {
@@ -173,6 +173,7 @@ namespace BelvoFen.Classes.Import
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
                 finally
                 {

@@ -97,7 +97,7 @@ namespace BelvoFen.Classes.Import
 
 
                 }
-                catch (Exception e) { }
+                catch (Exception e) { throw; }
                 finally
                 {
                     if (readBinaryReader != null) readBinaryReader.Dispose();

@@ -121,7 +121,7 @@ namespace BelvoFen.Classes.Import
                 }
                 catch (Exception e)
                 {
-
+                    throw;
                 }
                 finally
                 {

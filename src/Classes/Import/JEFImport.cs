@@ -115,7 +115,7 @@ namespace BelvoFen.Classes.Import
                 }
                 catch (Exception e)
                 {
-                    return;
+                    throw;
                 }
                 finally
                 {

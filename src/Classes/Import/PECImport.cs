@@ -153,6 +153,7 @@ namespace BelvoFen.Classes.Import
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
                 finally
                 {

@@ -164,7 +164,7 @@ public class PESImport
             }
             catch (Exception ex)
             {
-
+                throw;
             }
             finally
             {

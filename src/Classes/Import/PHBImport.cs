@@ -164,7 +164,7 @@ public class PHBImport
             }
             catch (Exception ex)
             {
-
+                throw;
             }
             finally
             {

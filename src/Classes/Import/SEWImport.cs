@@ -108,7 +108,7 @@ public class SEWImport
             }
             catch (Exception ex)
             {
-
+                throw;
             }
             finally
             {

@@ -89,7 +89,7 @@ namespace BelvoFen.Classes.Import
                 }
                 catch (Exception)
                 {
-                    return;
+                    throw;
                 }
                 finally
                 {

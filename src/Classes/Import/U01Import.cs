@@ -101,7 +101,7 @@ namespace BelvoFen.Classes.Import
                 }
                 catch (Exception)
                 {
-                    return;
+                    throw;
                 }
                 finally
                 {

@@ -141,6 +141,7 @@ namespace BelvoFen.Classes.Import
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
                 finally
                 {
