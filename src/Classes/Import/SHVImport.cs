@@ -152,6 +152,7 @@ namespace BelvoFen.Classes.Import
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
                 finally
                 {

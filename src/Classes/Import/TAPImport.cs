@@ -169,7 +169,7 @@ namespace BelvoFen.Classes.Import
                 }
                 catch (Exception)
                 {
-                    return;
+                    throw;
                 }
                 finally
                 {
