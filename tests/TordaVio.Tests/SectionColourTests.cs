@@ -284,12 +284,12 @@ public class SectionColourTests
     }
 
     [Theory]
-    [InlineData(100, 10, "0,0", "0,0,0")]
-    [InlineData(800, 0, "800,0", "-90,25,90")]
-    [InlineData(0, -600, "0,-600", "-110,21,270")]
-    [InlineData(-800, 0, "-800,0", "-80,27,0")]
-    [InlineData(0, 50, "0,50", "-75,20,180")]
-    public void DraggingTheSectionPanelDocksThePickerBySide(double dx, double dy, string panelAt, string pickerAt)
+    [InlineData(100, 10, "0,0,0")]
+    [InlineData(800, 0, "-90,25,90")]
+    [InlineData(0, -600, "-110,21,270")]
+    [InlineData(-800, 0, "-80,27,0")]
+    [InlineData(0, 50, "-75,20,180")]
+    public void DraggingTheSectionPanelDocksThePickerBySideAndPutsThePanelBack(double dx, double dy, string pickerAt)
     {
         using var app = new AppSession();
         var panel = app.Find<View>("SettingsPanel");
@@ -297,9 +297,9 @@ public class SectionColourTests
 
         app.Run(Invariant($"pan #SettingsPanel {dx} {dy}"));
 
-        Assert.Equal(panelAt, Invariant($"{panel.TranslationX},{panel.TranslationY}"));
+        Assert.Equal("0,0", Invariant($"{panel.TranslationX},{panel.TranslationY}"));
         Assert.Equal(pickerAt, Invariant($"{picker.TranslationX},{picker.TranslationY},{picker.Rotation}"));
-        Assert.Equal(panelAt == "0,0", picker.IsVisible);
+        Assert.Equal(pickerAt == "0,0,0", picker.IsVisible);
     }
 
     static AppSession Loaded(string preferences = null)

@@ -371,6 +371,8 @@ namespace BelvoFen.GUI.Viwes
                           colorSectionsCtrPanel.TranslationX = -90;
                           colorSectionsCtrPanel.TranslationY = 25;
                           colorSectionsCtrPanel.Rotation = 90;
+                          SettingsPanel.TranslationX = 0;
+                          SettingsPanel.TranslationY = 0;
                           break;
                       }
 
@@ -380,6 +382,8 @@ namespace BelvoFen.GUI.Viwes
                           colorSectionsCtrPanel.TranslationX = -110;
                           colorSectionsCtrPanel.TranslationY = 21;
                           colorSectionsCtrPanel.Rotation = 270;
+                          SettingsPanel.TranslationX = 0;
+                          SettingsPanel.TranslationY = 0;
                           break;
                       }
 
@@ -389,6 +393,8 @@ namespace BelvoFen.GUI.Viwes
                           colorSectionsCtrPanel.TranslationX = -80;
                           colorSectionsCtrPanel.TranslationY = 27;
                           colorSectionsCtrPanel.Rotation = 0;
+                          SettingsPanel.TranslationX = 0;
+                          SettingsPanel.TranslationY = 0;
                           break;
                       }
 
@@ -400,6 +406,8 @@ namespace BelvoFen.GUI.Viwes
                               colorSectionsCtrPanel.TranslationX = -75;
                               colorSectionsCtrPanel.TranslationY = 20;
                               colorSectionsCtrPanel.Rotation = 180;
+                              SettingsPanel.TranslationX = 0;
+                              SettingsPanel.TranslationY = 0;
                               break;
                           }
                       }
