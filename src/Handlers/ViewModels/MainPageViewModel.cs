@@ -721,6 +721,9 @@ namespace BelvoFen.Handlers.ViewModels
             catch (Exception ex)
             {
                 Console.WriteLine("Error saving file: " + ex.Message);
+                // A cancelled save dialog is the user's choice; any other failure is shown.
+                if (ex is not OperationCanceledException)
+                    _ = Application.Current.MainPage.DisplayAlert("Information", "The file could not be exported. " + ex.Message, "OK");
                 stream.Close();
                 writer.Close();
             }

@@ -451,6 +451,7 @@ namespace TordaVio.Classes.Export
             catch (Exception ex)
             {
                 Console.WriteLine("Error saving file: " + ex.Message);
+                throw;
             }
         }
 
