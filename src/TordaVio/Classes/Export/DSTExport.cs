@@ -408,8 +408,9 @@ namespace TordaVio.Classes.Export
                     previousPointY = previousPointY * 10000;
                     int previousPointXDouble = (int)Math.Round(previousPointX);
                     int previousPointYDouble = (int)Math.Round(previousPointY);
-                    previousPointXDouble = previousPointXDouble / 10000;
-                    previousPointYDouble = previousPointYDouble / 10000;
+                    // Nearest whole unit, halves up, so no step grows past the 121 that LimitStitchLength keeps.
+                    previousPointXDouble = (int)Math.Floor(previousPointXDouble / 10000.0 + 0.5);
+                    previousPointYDouble = (int)Math.Floor(previousPointYDouble / 10000.0 + 0.5);
                     newStichPoints.ElementAt(i).x = previousPointXDouble;
                     newStichPoints.ElementAt(i).y = previousPointYDouble;
                 }
