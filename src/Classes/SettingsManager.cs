@@ -63,8 +63,8 @@ namespace BelvoFen.Classes
         }
 
         /// <summary>
-        /// Removing the keys makes LoadSettings fall back to the values the properties hold right
-        /// now.
+        /// Removes the keys and takes the per-device defaults from a new manager, which finds no
+        /// stored value, so LoadSettings falls back to those defaults.
         /// </summary>
         public void ResetSettings()
         {
@@ -72,6 +72,11 @@ namespace BelvoFen.Classes
             Preferences.Remove(SectionColorChangeDuringPickerKey);
             Preferences.Remove(ShowCrossHairsKey);
             Preferences.Remove(ShowDesignBoxKey);
+            var defaults = new SettingsManager();
+            OptimizeEdgeDrawing = defaults.OptimizeEdgeDrawing;
+            SectionColorChangeDuringPicker = defaults.SectionColorChangeDuringPicker;
+            ShowCrossHairs = defaults.ShowCrossHairs;
+            ShowDesignBox = defaults.ShowDesignBox;
             LoadSettings();
         }
     }
