@@ -759,7 +759,7 @@ namespace BelvoFen.Handlers.ViewModels
             List<StichPoint> tmpPoints = new List<StichPoint>();
             int sectionNumber = 1;
 
-            for (int n = 0; n < pointList.Count - 1; n++)
+            for (int n = 0; n < pointList.Count; n++)
             {
                 Color preColor = pointList[n].pointColor;
                 if (preColor != lastColor)
