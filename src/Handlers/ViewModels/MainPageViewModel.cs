@@ -205,6 +205,7 @@ namespace BelvoFen.Handlers.ViewModels
             zoomSlider.ValueChanged += mMainPageDlg.Slider_ValueChanged;
            
             showPoints = false;
+            m_Viewer2D.ShowPoints(false);
         }
 
         public async void OnSettingsClicked(object sender, EventArgs e)
