@@ -660,7 +660,7 @@ namespace BelvoFen.Handlers.ViewModels
                 { DevicePlatform.Android, new[] { "*/*" } },
                 { DevicePlatform.WinUI, new[] {".dst",".jef",".dsb",".ksm",".exp",".dsz",".sst",".sew",".pcm",".emd",".inb",".plt",".shv",".pes",".csd",".hus",".u01",".xxx",
 ".phb",".pec",".pcs",".tap"}},
-                { DevicePlatform.MacCatalyst, new[] {"dst","jef","dsb","ksm","exp","dsz","sst","sew","pcm","emd","inb","plt","pes","csd","hus","u01","xxx",
+                { DevicePlatform.MacCatalyst, new[] {"dst","jef","dsb","ksm","exp","dsz","sst","sew","pcm","emd","inb","plt","shv","pes","csd","hus","u01","xxx",
 "phb","pec","pcs","tap"}}
                     });
 
