@@ -1265,9 +1265,13 @@ namespace BelvoFen.Handlers.ViewModels
 
             float temp_x = tomx - fromx;
             float temp_y = tomy - fromy;
-            // temp_x and temp_y become the unit direction from the origin to the target.
-            temp_x /= x;
-            temp_y /= x;
+            // temp_x and temp_y become the unit direction from the origin to the target. A target
+            // on the origin leaves them zero, so the origin stays where it is.
+            if (x > 0)
+            {
+                temp_x /= x;
+                temp_y /= x;
+            }
 
             float temp_gx = fromx + (temp_x * (x - y));
             float temp_gy = fromy + (temp_y * (x - y));
