@@ -120,7 +120,7 @@ public class ExportTests
 
         var bytes = stream.ToArray();
         string header = System.Text.Encoding.ASCII.GetString(bytes, 0, 512);
-        Assert.Equal("LA:a very long desi\rST:5      \rCO:1  \r+X:70   \r-X:50   \r+Y:200  \r-Y:20   \r"
+        Assert.Equal("LA:a very long desi\rST:5      \rCO:1  \r+X:120  \r-X:0    \r+Y:220  \r-Y:0    \r"
             + "AX:+    0\rAY:+    0\rMX:+     \rMY:+     \rPD:      \r\x1A", header.TrimEnd(' '));
         Assert.Equal(512 + 4 * 3 + 4, bytes.Length);
         Assert.Equal([0, 0, 0xF3, 0x1A], bytes[^4..]);

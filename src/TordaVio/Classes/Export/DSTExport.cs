@@ -359,20 +359,22 @@ namespace TordaVio.Classes.Export
 
                 CPoint maxPoint = GetMaxPoint(newStichPoints);
                 CPoint minPoint = GetMinPoint(newStichPoints);
+                // The stitches are written as moves from the first one, the machine's origin, so the extents are measured from it.
+                CPoint firstPoint = newStichPoints.Count > 0 ? new CPoint((long)newStichPoints[0].x, (long)newStichPoints[0].y) : new CPoint(0, 0);
 
-                string maxPointX = Math.Abs(maxPoint.x).ToString();
+                string maxPointX = Math.Abs(maxPoint.x - firstPoint.x).ToString();
                 while (maxPointX.Length < 5)
                     maxPointX += " ";
 
-                string minPointX = Math.Abs(minPoint.x).ToString();
+                string minPointX = Math.Abs(minPoint.x - firstPoint.x).ToString();
                 while (minPointX.Length < 5)
                     minPointX += " ";
 
-                string maxPointY = Math.Abs(maxPoint.y).ToString();
+                string maxPointY = Math.Abs(maxPoint.y - firstPoint.y).ToString();
                 while (maxPointY.Length < 5)
                     maxPointY += " ";
 
-                string minPointY = Math.Abs(minPoint.y).ToString();
+                string minPointY = Math.Abs(minPoint.y - firstPoint.y).ToString();
                 while (minPointY.Length < 5)
                     minPointY += " ";
 
