@@ -250,7 +250,7 @@ namespace BelvoFen.Classes.Import
                     i += HusGetBits(2);
                 }
             }
-            HusExpand_258(nchar, ptLengths, 8, decodeTable, 256);
+            HusMakeTable(nchar, ptLengths, 8, decodeTable, 256);
         }
 
         // Char code lengths, coded with the pre-table: 0 is one zero, 1 is 3 + 4 bits zeros,
@@ -276,7 +276,7 @@ namespace BelvoFen.Classes.Import
                     i += c == 0 ? 1 : c == 1 ? HusGetBits(4) + 3 : HusGetBits(9) + 20;
                 }
             }
-            HusExpand_258(511, charLengths, 12, charTable, 4096);
+            HusMakeTable(511, charLengths, 12, charTable, 4096);
         }
 
         // Codes longer than the table's bits continue in the left/right tree (one bit a node).
@@ -311,105 +311,105 @@ namespace BelvoFen.Classes.Import
             return value;
         }
 
-        public static void HusExpand_258(int _259, byte[] _260, int _261, ushort[] _262, ushort _263)
+        public static void HusMakeTable(int nchar, byte[] lengths, int tableBits, ushort[] table, ushort tableSize)
         {
             uint symbol;
-            ushort[] numOfBits_266 = new ushort[17];
-            ushort[] incrementedArray_267 = new ushort[17];
-            ushort[] cumulativeTotalArray_268 = new ushort[18];
+            ushort[] lengthCounts = new ushort[17];
+            ushort[] weights = new ushort[17];
+            ushort[] starts = new ushort[18];
 
-            cumulativeTotalArray_268[0] = 0;
-            numOfBits_266[0] = 0;
-            incrementedArray_267[0] = 0;
+            starts[0] = 0;
+            lengthCounts[0] = 0;
+            weights[0] = 0;
 
-            uint local_uint = 1;
+            uint i = 1;
 
             /* zero cumulative on bits needed */
-            while (local_uint <= 16)
+            while (i <= 16)
             {
-                numOfBits_266[local_uint] = 0;
-                local_uint++;
+                lengthCounts[i] = 0;
+                i++;
             }
 
-            local_uint = 0;
+            i = 0;
             /* count how many need how many bits */
-            while ((uint)local_uint < _259)
+            while (i < nchar)
             {
-                numOfBits_266[_260[(uint)local_uint]] = (ushort)(numOfBits_266[_260[(uint)local_uint]] + 1);
-                local_uint++;
+                lengthCounts[lengths[i]] = (ushort)(lengthCounts[lengths[i]] + 1);
+                i++;
             }
 
             /* generate cumulative totals and adjusted bits needed */
-            cumulativeTotalArray_268[1] = 0;
-            local_uint = 1;
-            while (local_uint <= 16)
+            starts[1] = 0;
+            i = 1;
+            while (i <= 16)
             {
-                cumulativeTotalArray_268[(uint)local_uint + 1] = (ushort)(cumulativeTotalArray_268[(uint)local_uint] + ((uint)numOfBits_266[(uint)local_uint] << 16 - (int)local_uint));
-                local_uint++;
+                starts[i + 1] = (ushort)(starts[i] + ((uint)lengthCounts[i] << 16 - (int)i));
+                i++;
             }
 
             /* complete code lengths fill the 16-bit code space, so the ushort total wraps to 0 */
-            if ((uint)cumulativeTotalArray_268[17] != 0U)
+            if ((uint)starts[17] != 0U)
             {
                 mStatus = -1;
                 return;
             }
 
-            uint shift = (uint)(16 - _261);
-            local_uint = 1;
-            while ((long)local_uint <= _261)
+            uint shift = (uint)(16 - tableBits);
+            i = 1;
+            while ((long)i <= tableBits)
             {
-                cumulativeTotalArray_268[(uint)local_uint] = (ushort)((uint)cumulativeTotalArray_268[(uint)local_uint] >> (int)shift);
-                incrementedArray_267[(uint)local_uint] = (ushort)(1 << _261 - (int)local_uint);
-                local_uint++;
+                starts[i] = (ushort)((uint)starts[i] >> (int)shift);
+                weights[i] = (ushort)(1 << tableBits - (int)i);
+                i++;
             }
 
-            while (local_uint <= 16)
+            while (i <= 16)
             {
-                incrementedArray_267[(uint)local_uint] = (ushort)(1 << 16 - (int)local_uint);
-                local_uint++;
+                weights[i] = (ushort)(1 << 16 - (int)i);
+                i++;
             }
 
-            local_uint = (uint)(cumulativeTotalArray_268[_261 + 1] >> (int)(shift));
-            if (local_uint != 65536U)
+            i = (uint)(starts[tableBits + 1] >> (int)(shift));
+            if (i != 65536U)
             {
-                uint num3 = 1U << _261;
-                while (local_uint != num3)
+                uint tableEnd = 1U << tableBits;
+                while (i != tableEnd)
                 {
-                    _262[(uint)local_uint] = (ushort)0;
-                    local_uint++;
+                    table[i] = 0;
+                    i++;
                 }
             }
 
-            uint nextNode = (uint)_259;
+            uint nextNode = (uint)nchar;
             symbol = 0;
-            while ((long)symbol < _259)
+            while ((long)symbol < nchar)
             {
-                uint local_uint1 = (uint)_260[(uint)symbol];
-                if (local_uint1 != 0U)
+                uint bitLength = (uint)lengths[symbol];
+                if (bitLength != 0U)
                 {
-                    uint num3 = (uint)cumulativeTotalArray_268[(uint)local_uint1] + (uint)incrementedArray_267[(uint)local_uint1];
-                    if ((long)local_uint1 <= _261)
+                    uint nextStart = (uint)starts[bitLength] + (uint)weights[bitLength];
+                    if ((long)bitLength <= tableBits)
                     {
-                        if (num3 > (uint)_263)
+                        if (nextStart > (uint)tableSize)
                         {
                             mStatus = -1;
                             return;
                         }
-                        local_uint = (uint)cumulativeTotalArray_268[(uint)local_uint1];
-                        while ((long)local_uint < num3)
+                        i = (uint)starts[bitLength];
+                        while ((long)i < nextStart)
                         {
-                            _262[(uint)local_uint] = (ushort)symbol;
-                            local_uint++;
+                            table[i] = (ushort)symbol;
+                            i++;
                         }
                     }
                     else
                     {
                         /* longer codes: a tree below the table entry, one node per further bit */
-                        uint code = (uint)cumulativeTotalArray_268[(uint)local_uint1];
-                        ushort[] node = _262;
+                        uint code = (uint)starts[bitLength];
+                        ushort[] node = table;
                         uint nodeIndex = code >> (int)shift;
-                        for (uint k = local_uint1 - (uint)_261; k != 0; k--)
+                        for (uint k = bitLength - (uint)tableBits; k != 0; k--)
                         {
                             if (node[nodeIndex] == 0)
                             {
@@ -417,12 +417,12 @@ namespace BelvoFen.Classes.Import
                                 node[nodeIndex] = (ushort)nextNode++;
                             }
                             nodeIndex = node[nodeIndex];
-                            node = (code & (1U << (15 - _261))) != 0 ? rightTree : leftTree;
+                            node = (code & (1U << (15 - tableBits))) != 0 ? rightTree : leftTree;
                             code <<= 1;
                         }
                         node[nodeIndex] = (ushort)symbol;
                     }
-                    cumulativeTotalArray_268[(uint)local_uint1] = (ushort)num3;
+                    starts[bitLength] = (ushort)nextStart;
                 }
                 symbol++;
             }
