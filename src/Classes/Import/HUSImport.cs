@@ -169,8 +169,7 @@ namespace BelvoFen.Classes.Import
         }
         public static int husDecodeByte(byte b)
         {
-            int nval = (sbyte)b;
-            return nval;
+            return (sbyte)b;
         }
 
         // Expands one stream (LZH style, bits MSB first). Each block is a 16-bit token count, the
