@@ -15,10 +15,10 @@ namespace BelvoFen.Classes.Import
             int pointType = NORMAL;
             float x_pos = 0.0f;
             float y_pos = 0.0f;
-            float flipX = 0.0f;
-            float flipY = 0.0f;
+            float deltaX = 0.0f;
+            float deltaY = 0.0f;
             int color_num = 0;
-            byte[] threecolors = new byte[3];
+            byte[] record = new byte[3];
             int colormapIndex = 0;
             if (File.Exists(filePath))
             {
@@ -31,27 +31,27 @@ namespace BelvoFen.Classes.Import
                     readFileStream = File.OpenRead(filePath);
                     FileInfo info = new FileInfo(filePath);
                     long size = info.Length;
-                    long streampos = size - 512 - 2;
+                    long dataLength = size - 512 - 2;
                     readBinaryReader = new BinaryReader(readFileStream);
                     readFileStream.Seek(512, SeekOrigin.Begin);
-                    byte[] array = readBinaryReader.ReadBytes((int)streampos);
+                    byte[] data = readBinaryReader.ReadBytes((int)dataLength);
                     // two zero bytes, so a last record cut short reads its missing bytes as 0
-                    Array.Resize<byte>(ref array, array.Length + 2);
+                    Array.Resize<byte>(ref data, data.Length + 2);
                     int nextArraypos = 0;
-                    while (nextArraypos < streampos)
+                    while (nextArraypos < dataLength)
                     {
-                        threecolors[0] = array[nextArraypos + XPOS];
-                        threecolors[1] = array[nextArraypos + YPOS];
-                        threecolors[2] = array[nextArraypos + CMD];
+                        record[0] = data[nextArraypos + XPOS];
+                        record[1] = data[nextArraypos + YPOS];
+                        record[2] = data[nextArraypos + CMD];
 
                         nextArraypos += 3;
-                        flipX = TajimaX(threecolors);
-                        flipY = TajimaY(threecolors);
+                        deltaX = TajimaX(record);
+                        deltaY = TajimaY(record);
 
-                        x_pos += flipX;
-                        y_pos += flipY;
+                        x_pos += deltaX;
+                        y_pos += deltaY;
 
-                        if ((threecolors[2] & 0x40) != 0 && nextArraypos <= streampos)
+                        if ((record[2] & 0x40) != 0 && nextArraypos <= dataLength)
                         {
                             pointType = COLORCHANGE;
                             color_num++;
@@ -59,7 +59,7 @@ namespace BelvoFen.Classes.Import
                             sections.Add(col);
                             colormapIndex++;
                         }
-                        else if ((threecolors[2] & 0x80) != 0 || nextArraypos >= streampos)
+                        else if ((record[2] & 0x80) != 0 || nextArraypos >= dataLength)
                         {
                             pointType = NEEDLEUP;
                         }
