@@ -42,7 +42,7 @@ namespace BelvoFen.Classes.Import
                     {
                         record[0] = data[nextArraypos + XPOS];
                         record[1] = data[nextArraypos + YPOS];
-                        record[2] = data[nextArraypos + CMD];
+                        record[CMD] = data[nextArraypos + CMD];
 
                         nextArraypos += 3;
                         deltaX = TajimaX(record);
@@ -51,7 +51,7 @@ namespace BelvoFen.Classes.Import
                         x_pos += deltaX;
                         y_pos += deltaY;
 
-                        if ((record[2] & 0x40) != 0 && nextArraypos <= dataLength)
+                        if ((record[CMD] & 0x40) != 0 && nextArraypos <= dataLength)
                         {
                             pointType = COLORCHANGE;
                             color_num++;
@@ -59,7 +59,7 @@ namespace BelvoFen.Classes.Import
                             sections.Add(col);
                             colormapIndex++;
                         }
-                        else if ((record[2] & 0x80) != 0 || nextArraypos >= dataLength)
+                        else if ((record[CMD] & 0x80) != 0 || nextArraypos >= dataLength)
                         {
                             pointType = NEEDLEUP;
                         }
