@@ -113,7 +113,7 @@ namespace BelvoFen.Classes.Import
         public static Color MakeRandomColor(int index)
         {
 
-            Color[] array = {Color.FromRgb(255, 0, 0           ) ,// Red
+            Color[] colors = {Color.FromRgb(255, 0, 0           ) ,// Red
 Color.FromRgb(0, 255, 0           ) ,// Lime Green
 Color.FromRgb(0, 0, 255           ) ,// Blue
 Color.FromRgb(255, 255, 0         ) ,// Yellow
@@ -154,7 +154,7 @@ Color.FromRgb(230, 102, 102       ) ,// Dark Pastel Red
 Color.FromRgb(102, 230, 102       ) ,// Dark Pastel Green
 Color.FromRgb(102, 102, 230       ) // Dark Pastel Blue
 };
-            return array[index];
+            return colors[index];
         }
     }
 }
