@@ -187,7 +187,7 @@ namespace BelvoFen.Classes.Import
         /// fileOffset is the stream position just after the byte was read. Decrementing it gives
         /// the byte's own offset.
         /// </summary>
-        public static byte DecodeCsdByte(long fileOffset, byte val, int type, int seed)
+        public static byte DecodeCsdByte(long fileOffset, byte encoded, int type, int seed)
         {
             sbyte[] subMask = new sbyte[CsdSubMaskSize];
             sbyte[] xorMask = new sbyte[CsdXorMaskSize];
@@ -231,9 +231,9 @@ namespace BelvoFen.Classes.Import
             }
             else
                 maskIndex = (int)fileOffset;
-            // The result keeps the low 8 bits of (val XOR x) minus s. For example, val 0x10, x
+            // The result keeps the low 8 bits of (encoded XOR x) minus s. For example, encoded 0x10, x
             // 0x05 and s 0x03 give 0x12.
-            return (byte)((val ^ xorMask[maskIndex % CsdXorMaskSize]) - subMask[maskIndex % CsdSubMaskSize]);
+            return (byte)((encoded ^ xorMask[maskIndex % CsdXorMaskSize]) - subMask[maskIndex % CsdSubMaskSize]);
         }
 
         /// <summary>

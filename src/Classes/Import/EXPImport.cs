@@ -138,14 +138,14 @@ namespace BelvoFen.Classes.Import
         }
 
 
-        public static sbyte expDecode(byte a1)
+        public static sbyte expDecode(byte inputByte)
         {
-            if (a1 <= 0x80)
+            if (inputByte <= 0x80)
             {
-                return (sbyte)a1;
+                return (sbyte)inputByte;
             }
 
-            return (sbyte)(-(~a1 + 1));
+            return (sbyte)(-(~inputByte + 1));
         }
 
         public static Color MakeRandomColor(int index)
