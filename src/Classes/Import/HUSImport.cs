@@ -90,34 +90,31 @@ namespace BelvoFen.Classes.Import
                     FileInfo fi = new FileInfo(filePath);
                     sr = new BinaryReader(fs);
                     int filesize = 0;
-                    int stitch_offset, palettes, stitch_count, palette_offset, thumbnail_offset;
+                    int record_count, palettes, y_offset, command_offset, x_offset;
 
                     filesize = (int)new FileInfo(filePath).Length;
 
                     sr.ReadInt32();
-                    stitch_offset = sr.ReadInt32();
+                    record_count = sr.ReadInt32();
                     palettes = sr.ReadInt32();
                     sr.ReadInt16();
                     sr.ReadInt16();
                     sr.ReadInt16();
                     sr.ReadInt16();
-                    palette_offset = sr.ReadInt32();
-                    thumbnail_offset = sr.ReadInt32();                                
-                    stitch_count = sr.ReadInt32();
+                    command_offset = sr.ReadInt32();
+                    x_offset = sr.ReadInt32();                                
+                    y_offset = sr.ReadInt32();
                     sr.ReadBytes(8);
                     sr.ReadInt16();
                     for (int i = 0; i < palettes; i++)
                     { 
                         sr.ReadInt16();
                     }
-                    // The header names are shifted: stitch_offset is the record count, and
-                    // palette_offset, thumbnail_offset and stitch_count are the offsets of the
-                    // command, x and y streams.
-                    int records = Math.Min(stitch_offset, 800000);
-                    fs.Seek(palette_offset, SeekOrigin.Begin);
-                    byte[] commands = HusExpand(sr.ReadBytes(thumbnail_offset - palette_offset), records);
-                    byte[] xValues = HusExpand(sr.ReadBytes(stitch_count - thumbnail_offset), records);
-                    byte[] yValues = HusExpand(sr.ReadBytes(filesize - stitch_count), records);
+                    int records = Math.Min(record_count, 800000);
+                    fs.Seek(command_offset, SeekOrigin.Begin);
+                    byte[] commands = HusExpand(sr.ReadBytes(x_offset - command_offset), records);
+                    byte[] xValues = HusExpand(sr.ReadBytes(y_offset - x_offset), records);
+                    byte[] yValues = HusExpand(sr.ReadBytes(filesize - y_offset), records);
                     int count = Math.Min(commands.Length, Math.Min(xValues.Length, yValues.Length));
                     for (int i = 0; i < count && commands[i] != 0x90; i++)
                     {
