@@ -44,7 +44,7 @@ namespace BelvoFen.Classes.Import
                         int buffer1 = (int)readBinaryReader.ReadByte();
                         if (readBinaryReader.BaseStream.Position >= readBinaryReader.BaseStream.Length)
                             break;
-                        byte byte2 = (byte)readBinaryReader.ReadByte();
+                        byte byte2 = readBinaryReader.ReadByte();
                         if (readBinaryReader.BaseStream.Position >= readBinaryReader.BaseStream.Length)
                             break;
                         if ((byte2 & 1) != 0)

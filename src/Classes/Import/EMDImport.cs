@@ -56,8 +56,8 @@ namespace BelvoFen.Classes.Import
                             break;
                         }
                         int pointtype = NORMAL;
-                        byte0 = (byte)readBinaryReader.ReadByte();
-                        buffer1 = (byte)readBinaryReader.ReadByte();
+                        byte0 = readBinaryReader.ReadByte();
+                        buffer1 = readBinaryReader.ReadByte();
                         if (byte0 == 0x80)
                         {
                             if (buffer1 == 0x2A)
@@ -71,8 +71,8 @@ namespace BelvoFen.Classes.Import
                             }
                             else if (buffer1 == 0x80)
                             {
-                                byte0 = (byte)readBinaryReader.ReadByte();
-                                buffer1 = (byte)readBinaryReader.ReadByte();
+                                byte0 = readBinaryReader.ReadByte();
+                                buffer1 = readBinaryReader.ReadByte();
                                 pointtype = TRIM;
                             }
                             else if (buffer1 == 0xFD)
