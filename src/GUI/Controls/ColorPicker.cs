@@ -186,23 +186,23 @@ public partial class ColorPicker : ContentView
         {
             return;
         }
-        if (float.TryParse(r1.Text, out float value))
+        if (float.TryParse(r1.Text, out float hue))
         {
-            bar1.ColorValue = System.Math.Clamp(value, 0f, 1.0f);
-            bar2.SetHue = System.Math.Clamp(value, 0f, 1.0f);
-            bar3.SetHue = System.Math.Clamp(value, 0f, 1.0f);
+            bar1.ColorValue = System.Math.Clamp(hue, 0f, 1.0f);
+            bar2.SetHue = System.Math.Clamp(hue, 0f, 1.0f);
+            bar3.SetHue = System.Math.Clamp(hue, 0f, 1.0f);
 
             bar3.ColorValue = 1.0f;
             bar2.ColorValue = 1.0f;
         }
 
-        if (float.TryParse(g1.Text, out float g))
+        if (float.TryParse(g1.Text, out float saturation))
         {
-            bar2.ColorValue = System.Math.Clamp(g, 0f, 1.0f);
+            bar2.ColorValue = System.Math.Clamp(saturation, 0f, 1.0f);
         }
-        if (float.TryParse(b1.Text, out float b))
+        if (float.TryParse(b1.Text, out float brightness))
         {
-            bar3.ColorValue = System.Math.Clamp(b, 0f, 1.0f);
+            bar3.ColorValue = System.Math.Clamp(brightness, 0f, 1.0f);
         }
 
         selectedColor = Color.FromHsv(bar1.ColorValue, bar2.ColorValue, bar3.ColorValue);
