@@ -49,7 +49,7 @@ public partial class SectionTabItem : ContentView
 
     public Viewer2DSections Viewer2DSectionsForBinding { get => (Viewer2DSections)GetValue(Viewer2DSectionsForBindingProperty); set => SetValue(Viewer2DSectionsForBindingProperty, value); }
 
-    public bool Visible { set => mainBorder.IsVisible = (bool)value; }
+    public bool Visible { set => mainBorder.IsVisible = value; }
     public int SectionID { get => (int)GetValue(SectionIDProperty); set => SetValue(SectionIDProperty, value); }
     public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
     public Color SectionColor { get => (Color)GetValue(SectionColorProperty); set => SetValue(SectionColorProperty, value); }
