@@ -29,7 +29,7 @@ public partial class HsvBar : ContentView
 
             float locationThumb = colorValue * (float)moveRange + (float)startPosX;
 
-            initialImageX = Math.Clamp(locationThumb, 5, 205);
+            initialImageX = Math.Clamp(locationThumb, startPosX, lastPosX);
 
             AbsoluteLayout.SetLayoutBounds(thumb, new Rect
                 (locationThumb,
@@ -72,7 +72,7 @@ public partial class HsvBar : ContentView
 
                 totalTranslationX = initialImageX + e.TotalX;
 
-                totalTranslationX = Math.Clamp(totalTranslationX, 5, 205);
+                totalTranslationX = Math.Clamp(totalTranslationX, startPosX, lastPosX);
 
                 AbsoluteLayout.SetLayoutBounds(thumb, new Rect(totalTranslationX,
                                                     -10,
@@ -81,9 +81,9 @@ public partial class HsvBar : ContentView
 
                 colorValue = Math.Clamp(((float)totalTranslationX - (float)startPosX) / ((float)lastPosX - (float)startPosX), 0, 1);
 
-                if (totalTranslationX == 205 || totalTranslationX == 5)
+                if (totalTranslationX == lastPosX || totalTranslationX == startPosX)
                 {
-                    initialImageX = Math.Clamp(totalTranslationX, 5, 205);
+                    initialImageX = Math.Clamp(totalTranslationX, startPosX, lastPosX);
                 }
 
                 break;
@@ -91,7 +91,7 @@ public partial class HsvBar : ContentView
             case GestureStatus.Completed:
             case GestureStatus.Canceled :
 
-                initialImageX = Math.Clamp(totalTranslationX, 5, 205);
+                initialImageX = Math.Clamp(totalTranslationX, startPosX, lastPosX);
 
                 AbsoluteLayout.SetLayoutBounds(thumb, new Rect(initialImageX,
                                                     -10,
@@ -114,14 +114,14 @@ public partial class HsvBar : ContentView
     {
         double locX = e.GetPosition(this).Value.X;
 
-        totalTranslationX = Math.Clamp(locX, 5, 205);
+        totalTranslationX = Math.Clamp(locX, startPosX, lastPosX);
 
         AbsoluteLayout.SetLayoutBounds(thumb, new Rect(totalTranslationX,
                                            -10,
                                            30,
                                            30));
 
-        initialImageX= Math.Clamp(totalTranslationX, 5, 205);
+        initialImageX= Math.Clamp(totalTranslationX, startPosX, lastPosX);
 
 
         colorValue = Math.Clamp(((float)totalTranslationX - (float)startPosX) / ((float)lastPosX - (float)startPosX), 0, 1);
