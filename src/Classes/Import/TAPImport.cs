@@ -47,94 +47,94 @@ namespace BelvoFen.Classes.Import
                         {
                             break;
                         }
-                        byte[] array = binaryReader.ReadBytes(3);
+                        byte[] stitchRecord = binaryReader.ReadBytes(3);
                         int deltaX = 0;
                         int deltaY = 0;
-                        if ((array[0] & 1) > 0)
+                        if ((stitchRecord[0] & 1) > 0)
                         {
                             deltaX++;
                         }
-                        if ((array[0] & 2) > 0)
+                        if ((stitchRecord[0] & 2) > 0)
                         {
                             deltaX--;
                         }
-                        if ((array[0] & 4) > 0)
+                        if ((stitchRecord[0] & 4) > 0)
                         {
                             deltaX += 9;
                         }
-                        if ((array[0] & 8) > 0)
+                        if ((stitchRecord[0] & 8) > 0)
                         {
                             deltaX -= 9;
                         }
-                        if ((array[0] & 0x80) > 0)
+                        if ((stitchRecord[0] & 0x80) > 0)
                         {
                             deltaY++;
                         }
-                        if ((array[0] & 0x40) > 0)
+                        if ((stitchRecord[0] & 0x40) > 0)
                         {
                             deltaY--;
                         }
-                        if ((array[0] & 0x20) > 0)
+                        if ((stitchRecord[0] & 0x20) > 0)
                         {
                             deltaY += 9;
                         }
-                        if ((array[0] & 0x10) > 0)
+                        if ((stitchRecord[0] & 0x10) > 0)
                         {
                             deltaY -= 9;
                         }
-                        if ((array[1] & 1) > 0)
+                        if ((stitchRecord[1] & 1) > 0)
                         {
                             deltaX += 3;
                         }
-                        if ((array[1] & 2) > 0)
+                        if ((stitchRecord[1] & 2) > 0)
                         {
                             deltaX -= 3;
                         }
-                        if ((array[1] & 4) > 0)
+                        if ((stitchRecord[1] & 4) > 0)
                         {
                             deltaX += 27;
                         }
-                        if ((array[1] & 8) > 0)
+                        if ((stitchRecord[1] & 8) > 0)
                         {
                             deltaX -= 27;
                         }
-                        if ((array[1] & 0x80) > 0)
+                        if ((stitchRecord[1] & 0x80) > 0)
                         {
                             deltaY += 3;
                         }
-                        if ((array[1] & 0x40) > 0)
+                        if ((stitchRecord[1] & 0x40) > 0)
                         {
                             deltaY -= 3;
                         }
-                        if ((array[1] & 0x20) > 0)
+                        if ((stitchRecord[1] & 0x20) > 0)
                         {
                             deltaY += 27;
                         }
-                        if ((array[1] & 0x10) > 0)
+                        if ((stitchRecord[1] & 0x10) > 0)
                         {
                             deltaY -= 27;
                         }
-                        if ((array[2] & 4) > 0)
+                        if ((stitchRecord[2] & 4) > 0)
                         {
                             deltaX += 81;
                         }
-                        if ((array[2] & 8) > 0)
+                        if ((stitchRecord[2] & 8) > 0)
                         {
                             deltaX -= 81;
                         }
-                        if ((array[2] & 0x20) > 0)
+                        if ((stitchRecord[2] & 0x20) > 0)
                         {
                             deltaY += 81;
                         }
-                        if ((array[2] & 0x10) > 0)
+                        if ((stitchRecord[2] & 0x10) > 0)
                         {
                             deltaY -= 81;
                         }
-                        if (array[2] == 243)
+                        if (stitchRecord[2] == 243)
                         {
                             break;
                         }
-                        switch (array[2] & 0xC3)
+                        switch (stitchRecord[2] & 0xC3)
                         {
                             default:
                                 pointType = 1;

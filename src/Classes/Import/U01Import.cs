@@ -52,20 +52,20 @@ namespace BelvoFen.Classes.Import
                         {
                             break;
                         }
-                        byte[] array = binaryReader.ReadBytes(3);
-                        if (array[0] == 248 || array[0] == 135 || array[0] == 145)
+                        byte[] stitchRecord = binaryReader.ReadBytes(3);
+                        if (stitchRecord[0] == 248 || stitchRecord[0] == 135 || stitchRecord[0] == 145)
                         {
                             break;
                         }
-                        if ((array[0] & 0xF) == 0)
+                        if ((stitchRecord[0] & 0xF) == 0)
                         {
                             pointType = 1;
                         }
-                        else if ((array[0] & 0x1F) == 1)
+                        else if ((stitchRecord[0] & 0x1F) == 1)
                         {
                             pointType = 9;
                         }
-                        else if ((array[0] & 0xF) > 0)
+                        else if ((stitchRecord[0] & 0xF) > 0)
                         {
                             pointType = 2;
                             colorCount++;
@@ -73,10 +73,10 @@ namespace BelvoFen.Classes.Import
                             sections.Add(sectionColor);
                             colorIndex++;
                         }
-                        bool negateX = (array[0] & 0x20) > 0;
-                        negateY = (((array[0] & 0x40) > 0) ? 1 : 0);
-                        deltaX = (sbyte)array[2];
-                        deltaY = (sbyte)array[1];
+                        bool negateX = (stitchRecord[0] & 0x20) > 0;
+                        negateY = (((stitchRecord[0] & 0x40) > 0) ? 1 : 0);
+                        deltaX = (sbyte)stitchRecord[2];
+                        deltaY = (sbyte)stitchRecord[1];
                         if (negateX)
                         {
                             deltaX = (sbyte)(-deltaX);
