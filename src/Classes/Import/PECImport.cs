@@ -38,11 +38,11 @@ namespace BelvoFen.Classes.Import
                     stream = new(fs);
 
                     fs.Seek(522, SeekOrigin.Begin);
-                    byte a1 = stream.ReadByte();
-                    int b = a1;
-                    a1 = stream.ReadByte();
-                    int y = b | (a1 << 8);
-                    a1 = stream.ReadByte();
+                    byte inputByte = stream.ReadByte();
+                    int deltaX = inputByte;
+                    inputByte = stream.ReadByte();
+                    int y = deltaX | (inputByte << 8);
+                    inputByte = stream.ReadByte();
                     stream.ReadByte();
                     stream.ReadByte();
                     stream.ReadByte();
@@ -52,7 +52,7 @@ namespace BelvoFen.Classes.Import
                     }
 
                     int count = 0;
-                    int z = 0;
+                    int deltaY = 0;
                     while (fs.Position < fs.Length)
                     {
                         count++;
@@ -60,20 +60,20 @@ namespace BelvoFen.Classes.Import
                         {
                             break;
                         }
-                        b = 0;
-                        z = 0;
-                        a1 = 0;
+                        deltaX = 0;
+                        deltaY = 0;
+                        inputByte = 0;
 
-                        int aa = stream.ReadByte();
-                        a1 = stream.ReadByte();
-                        b = aa;
-                        z = a1;
+                        int firstByte = stream.ReadByte();
+                        inputByte = stream.ReadByte();
+                        deltaX = firstByte;
+                        deltaY = inputByte;
                         pointType = NORMAL;
-                        if (b == 255 && z == 0)
+                        if (deltaX == 255 && deltaY == 0)
                         {
                             break;
                         }
-                        if (b == 254 && z == 176)
+                        if (deltaX == 254 && deltaY == 176)
                         {
                             stream.ReadByte();
                             pointType = COLORCHANGE;
@@ -90,57 +90,57 @@ namespace BelvoFen.Classes.Import
                             stichPoints.Add(point);
                             continue;
                         }
-                        if ((b & 128) != 0)
+                        if ((deltaX & 128) != 0)
                         {
-                            if ((b & 32) != 0)
+                            if ((deltaX & 32) != 0)
                             {
                                 pointType = PECImport.TRIM;
                             }
-                            if ((b & 16) != 0)
+                            if ((deltaX & 16) != 0)
                             {
                                 pointType = PECImport.NEEDLEUP;
                             }
-                            b = ((b & 15) << 8) + z;
-                            if ((b & 2048) != 0)
+                            deltaX = ((deltaX & 15) << 8) + deltaY;
+                            if ((deltaX & 2048) != 0)
                             {
-                                b -= 4096;
+                                deltaX -= 4096;
                             }
-                            a1 = stream.ReadByte();
-                            z = a1;
+                            inputByte = stream.ReadByte();
+                            deltaY = inputByte;
                         }
                         else
                         {
-                            if (b >= 64)
+                            if (deltaX >= 64)
                             {
-                                b -= 128;
+                                deltaX -= 128;
                             }
                         }
-                        if ((z & 128) != 0)
+                        if ((deltaY & 128) != 0)
                         {
-                            if ((z & 32) != 0)
+                            if ((deltaY & 32) != 0)
                             {
                                 pointType = PECImport.TRIM;
                             }
-                            if ((z & 16) != 0)
+                            if ((deltaY & 16) != 0)
                             {
                                 pointType = PECImport.NEEDLEUP;
                             }
-                            a1 = stream.ReadByte();
-                            z = ((z & 15) << 8) + a1;
-                            if ((z & 2048) != 0)
+                            inputByte = stream.ReadByte();
+                            deltaY = ((deltaY & 15) << 8) + inputByte;
+                            if ((deltaY & 2048) != 0)
                             {
-                                z -= 4096;
+                                deltaY -= 4096;
                             }
                         }
                         else
                         {
-                            if (z >= 64)
+                            if (deltaY >= 64)
                             {
-                                z -= 128;
+                                deltaY -= 128;
                             }
                         }
-                        xx += b;
-                        yy += z;
+                        xx += deltaX;
+                        yy += deltaY;
 
                         StichPoint point2 = new StichPoint();
                         point2.pointType = pointType;
