@@ -88,7 +88,7 @@ namespace BelvoFen.Classes.Import
 
                         x = pcmDecode(bytes[2], bytes[1], bytes[0]);
                         y = pcmDecode(bytes[6], bytes[5], bytes[4]);
-                        if ((pointType == 0x02) && (Math.Abs(x) < 0.0000000001) && (Math.Abs(y) < 0.0000000001))
+                        if ((pointType == COLORCHANGE) && (Math.Abs(x) < 0.0000000001) && (Math.Abs(y) < 0.0000000001))
                         {
                             i++;
                             continue;

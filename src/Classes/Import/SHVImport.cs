@@ -91,10 +91,10 @@ namespace BelvoFen.Classes.Import
                         }
                         byte inputByte = binaryReader.ReadByte();
                         byte inputByte2 = binaryReader.ReadByte();
-                        int inPointType = ((trimMode != 0) ? 10 : 1);
+                        int inPointType = ((trimMode != 0) ? TRIM : NORMAL);
                         if (inputByte == 0 && inputByte2 == 0 && stitchCount > 1)
                         {
-                            inPointType = 2;
+                            inPointType = COLORCHANGE;
                             colorCount++;
                             sectionColor = MakeRandomColor(colorCount % 39);
                             sections.Add(sectionColor);
@@ -118,7 +118,7 @@ namespace BelvoFen.Classes.Import
                                         ushort jumpY = binaryReader.ReadByte();
                                         ushort lowY = binaryReader.ReadByte();
                                         jumpY = (ushort)((jumpY << 8) | lowY);
-                                        inPointType = 10;
+                                        inPointType = TRIM;
                                         trimMode = 1;
                                         xPos += shvDecodeShort(jumpX);
                                         yPos += shvDecodeShort(jumpY);

@@ -43,7 +43,7 @@ namespace BelvoFen.Classes.Import
                     while (stitchCount < 800000 && binaryReader.BaseStream.Position < binaryReader.BaseStream.Length)
                     {
                         stitchCount++;
-                        int pointType = 1;
+                        int pointType = NORMAL;
                         byte inputByte = binaryReader.ReadByte();
                         byte inputByte2 = binaryReader.ReadByte();
                         byte inputByte3 = binaryReader.ReadByte();
@@ -55,7 +55,7 @@ namespace BelvoFen.Classes.Import
                         }
                         if ((inputByte3 & 1) == 1)
                         {
-                            pointType = 2;
+                            pointType = COLORCHANGE;
                             colorCount++;
                             sectionColor = MakeRandomColor(colorCount % 39);
                             sections.Add(sectionColor);
@@ -63,7 +63,7 @@ namespace BelvoFen.Classes.Import
                         }
                         if ((inputByte3 & 2) == 2)
                         {
-                            pointType = 9;
+                            pointType = NEEDLEUP;
                         }
                         if ((inputByte3 & 0x10) != 16)
                         {

@@ -137,16 +137,16 @@ namespace BelvoFen.Classes.Import
                         switch (stitchRecord[2] & 0xC3)
                         {
                             default:
-                                pointType = 1;
+                                pointType = NORMAL;
                                 break;
                             case 3:
-                                pointType = 1;
+                                pointType = NORMAL;
                                 break;
                             case 131:
-                                pointType = 10;
+                                pointType = TRIM;
                                 break;
                             case 195:
-                                pointType = 2;
+                                pointType = COLORCHANGE;
                                 colorCount++;
                                 sectionColor = MakeRandomColor(colorCount % 39);
                                 sections.Add(sectionColor);

@@ -41,7 +41,7 @@ namespace BelvoFen.Classes.Import
                     binaryReader = new BinaryReader(fileStream);
                     fileStream.Seek(256L, SeekOrigin.Begin);
                     int negateY = 0;
-                    int pointType = 1;
+                    int pointType = NORMAL;
                     sbyte deltaX = 0;
                     sbyte deltaY = 0;
                     int stitchCount = 0;
@@ -59,15 +59,15 @@ namespace BelvoFen.Classes.Import
                         }
                         if ((stitchRecord[0] & 0xF) == 0)
                         {
-                            pointType = 1;
+                            pointType = NORMAL;
                         }
                         else if ((stitchRecord[0] & 0x1F) == 1)
                         {
-                            pointType = 9;
+                            pointType = NEEDLEUP;
                         }
                         else if ((stitchRecord[0] & 0xF) > 0)
                         {
-                            pointType = 2;
+                            pointType = COLORCHANGE;
                             colorCount++;
                             sectionColor = MakeRandomColor(colorCount % 39);
                             sections.Add(sectionColor);
