@@ -42,9 +42,9 @@ public class PESImport
 
                 byte nGroupNumber = 0;
                 fstream.Seek(8, SeekOrigin.Begin);
-                uStringLength = (int)binaryFileReader.ReadInt32();
+                uStringLength = binaryFileReader.ReadInt32();
                 fstream.Seek(uStringLength + 48, SeekOrigin.Begin);
-                nGroupNumber = (byte)binaryFileReader.ReadByte();
+                nGroupNumber = binaryFileReader.ReadByte();
                 nGroupNumber++; //Ensure counting of loops correct
 
                 for (int nGroup = 0; (nGroup < nGroupNumber - 1); nGroup++)
@@ -64,10 +64,10 @@ public class PESImport
 
                     int nXValue;
                     int nYValue;
-                    byte byteX_pos = (byte)binaryFileReader.ReadByte();
-                    byte byteY_pos = (byte)binaryFileReader.ReadByte();
-                    nXValue = (int)(byteX_pos);
-                    nYValue = (int)(byteY_pos);
+                    byte byteX_pos = binaryFileReader.ReadByte();
+                    byte byteY_pos = binaryFileReader.ReadByte();
+                    nXValue = byteX_pos;
+                    nYValue = byteY_pos;
                     int nCode = NORMAL;
                     if (nXValue == 255 && nYValue == 0)
                     {
@@ -106,8 +106,8 @@ public class PESImport
                         {// signed char?
                             nXValue -= 4096;
                         }
-                        byteY_pos = (byte)binaryFileReader.ReadByte();
-                        nYValue = (int)(byteY_pos);
+                        byteY_pos = binaryFileReader.ReadByte();
+                        nYValue = byteY_pos;
                     }
                     else if (nXValue >= 64)
                     {
@@ -116,7 +116,7 @@ public class PESImport
 
                     if ((nYValue & 0x80) != 0)
                     {    // long form
-                        byte qq = (byte)binaryFileReader.ReadByte();
+                        byte qq = binaryFileReader.ReadByte();
                         if ((nYValue & 0x20) != 0)
                         {
                             nCode = NEEDLEUP;
@@ -187,7 +187,7 @@ public class PESImport
             fileStream.Seek(nSeek, SeekOrigin.Begin);
             for (int i = 0; i < nDecsLength; i++)
             {
-                lenByte = (byte)binaryReader.ReadByte();
+                lenByte = binaryReader.ReadByte();
                 fileStream.Seek(lenByte, SeekOrigin.Current);
             }
         }

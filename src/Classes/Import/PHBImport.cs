@@ -41,16 +41,16 @@ public class PHBImport
 
                 fstream.Seek(84, SeekOrigin.Begin);
                 offset = 82;
-                size = (uint)binaryFileReader.ReadUInt32();
+                size = binaryFileReader.ReadUInt32();
                 offset += size;
                 fstream.Seek(offset, SeekOrigin.Begin);
-                size = (uint)binaryFileReader.ReadUInt32();
+                size = binaryFileReader.ReadUInt32();
                 offset += size + 2;
                 fstream.Seek(offset, SeekOrigin.Begin);
-                size = (uint)binaryFileReader.ReadUInt32();
+                size = binaryFileReader.ReadUInt32();
                 offset += size;
                 fstream.Seek(offset + 14, SeekOrigin.Begin);
-                cClor = (byte)binaryFileReader.ReadByte();
+                cClor = binaryFileReader.ReadByte();
                 for (int i = 0; i < cClor; i++)
                 {
                     binaryFileReader.ReadByte();
@@ -75,10 +75,10 @@ public class PHBImport
                     }
                     int unsigned_x = 0;
                     int unsigned_y = 0;
-                    byte byteX_pos = (byte)binaryFileReader.ReadByte();
-                    byte byteY_pos = (byte)binaryFileReader.ReadByte();
-                    unsigned_x = (int)(byteX_pos);
-                    unsigned_y = (int)(byteY_pos);
+                    byte byteX_pos = binaryFileReader.ReadByte();
+                    byte byteY_pos = binaryFileReader.ReadByte();
+                    unsigned_x = byteX_pos;
+                    unsigned_y = byteY_pos;
                     pointType = NORMAL;
 
                     if (unsigned_x == 255 && unsigned_y == 0)
@@ -119,7 +119,7 @@ public class PHBImport
                         {// signed char?
                             unsigned_x -= 4096;
                         }
-                        unsigned_y = (byte)binaryFileReader.ReadByte();
+                        unsigned_y = binaryFileReader.ReadByte();
                     }
                     else if (unsigned_x >= 64)
                     {
@@ -128,7 +128,7 @@ public class PHBImport
 
                     if ((unsigned_y & 0x80) != 0)
                     {	// long form
-                        byte qq = (byte)binaryFileReader.ReadByte();
+                        byte qq = binaryFileReader.ReadByte();
                         if ((unsigned_y & 0x20) != 0)
                         {
                             pointType = TRIM;
