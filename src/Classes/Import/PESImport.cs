@@ -116,7 +116,7 @@ public class PESImport
 
                     if ((nYValue & 0x80) != 0)
                     {    // long form
-                        byte qq = binaryFileReader.ReadByte();
+                        byte lowByte = binaryFileReader.ReadByte();
                         if ((nYValue & 0x20) != 0)
                         {
                             nCode = NEEDLEUP;
@@ -125,7 +125,7 @@ public class PESImport
                         {
                             nCode = NEEDLEUP;
                         }
-                        nYValue = ((nYValue & 0x0F) << 8) + qq;
+                        nYValue = ((nYValue & 0x0F) << 8) + lowByte;
                         if ((nYValue & 0x0800) != 0)
                         {// signed char?
                             nYValue -= 4096;

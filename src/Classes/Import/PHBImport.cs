@@ -128,7 +128,7 @@ public class PHBImport
 
                     if ((unsigned_y & 0x80) != 0)
                     {	// long form
-                        byte qq = binaryFileReader.ReadByte();
+                        byte lowByte = binaryFileReader.ReadByte();
                         if ((unsigned_y & 0x20) != 0)
                         {
                             pointType = TRIM;
@@ -137,7 +137,7 @@ public class PHBImport
                         {
                             pointType = NEEDLEUP;
                         }
-                        unsigned_y = ((unsigned_y & 0x0F) << 8) + qq;
+                        unsigned_y = ((unsigned_y & 0x0F) << 8) + lowByte;
                         if ((unsigned_y & 0x0800) != 0)
                         {// signed char?
                             unsigned_y -= 4096;
