@@ -40,11 +40,11 @@ namespace BelvoFen.Classes.Import
 
                     fs.Seek(68, SeekOrigin.Begin);
 
-                    byte a1 = binReader.ReadByte();
-                    int b = binReader.ReadByte();
+                    byte lowByte = binReader.ReadByte();
+                    int highByte = binReader.ReadByte();
 
-                    int count = a1;
-                    count += (b << 8);
+                    int count = lowByte;
+                    count += (highByte << 8);
 
                     double x = 0;
                     double y = 0;
