@@ -217,7 +217,7 @@ namespace BelvoFen.Handlers.ViewModels
         /// Direction comes only from comparing the slider with sliderPrevPos. Each change event is
         /// one zoom step, however far the slider moved.
         /// </summary>
-        public void OnZoomSliderValueChanged(double zoom)
+        public void OnZoomSliderValueChanged(double value)
         {
             if(stichPoints.Count() > 0)
             {
@@ -251,19 +251,19 @@ namespace BelvoFen.Handlers.ViewModels
         /// exactly one zoom step. A Scale below 1 zooms out and anything else zooms in, whatever
         /// the magnitude.
         /// </summary>
-        public void OnZoomTouchPadPinch(PinchGestureUpdatedEventArgs zoom)
+        public void OnZoomTouchPadPinch(PinchGestureUpdatedEventArgs e)
         {
             // Set before the step so CalcNewDistance uses zoomAmountPinch, then cleared so other
             // inputs use zoomAmount.
             pinch = true;
 
-            switch (zoom.Status)
+            switch (e.Status)
             {
                 default:
                     break;
                 case GestureStatus.Running:
-                    var scale = zoom.Scale;
-                    var center = zoom.ScaleOrigin;
+                    var scale = e.Scale;
+                    var center = e.ScaleOrigin;
                     center.X *= gdc.Width;
                     center.Y *= gdc.Height;
                     OnPointerWheelChanged(center, scale < 1 ? -1 : 1);
@@ -580,11 +580,11 @@ namespace BelvoFen.Handlers.ViewModels
             foreach (var kvp in SectionsDictionary)
             {
                 nSecitionCount++;
-                var _sections = kvp.Value;
+                var sectionPoints = kvp.Value;
                 Color pColor = colors[kvp.Key-1];
                 stichColors.Add(pColor);
 
-                var colorSection = new ColorSections { SectionId = nSecitionCount, Rotate = 0 , Text = $"color {nSecitionCount}", SectionColor = pColor, StichMode = sectionStichMode, MViewer2DSections = new NViewer2D.Viewer2DSections(_sections)}; 
+                var colorSection = new ColorSections { SectionId = nSecitionCount, Rotate = 0 , Text = $"color {nSecitionCount}", SectionColor = pColor, StichMode = sectionStichMode, MViewer2DSections = new NViewer2D.Viewer2DSections(sectionPoints)}; 
                 ColorSections.Add(colorSection);
             }
         }
@@ -762,8 +762,8 @@ namespace BelvoFen.Handlers.ViewModels
 
             for (int n = 0; n < pointList.Count; n++)
             {
-                Color preColor = pointList[n].pointColor;
-                if (preColor != lastColor)
+                Color currentColor = pointList[n].pointColor;
+                if (currentColor != lastColor)
                 {
                     if (!SectionsDictionary.ContainsKey(sectionNumber))
                     {
@@ -777,7 +777,7 @@ namespace BelvoFen.Handlers.ViewModels
                         SectionsDictionary[sectionNumber].AddRange(tmpPoints);
                     }
                     tmpPoints = new List<StichPoint>();
-                    lastColor = preColor;
+                    lastColor = currentColor;
                 }
 
                 StichPoint st = new StichPoint(pointList[n].x, pointList[n].y, pointList[n].pointType, pointList[n].pointColor,pointList[n].colorMapIndex);
@@ -815,11 +815,11 @@ namespace BelvoFen.Handlers.ViewModels
 
             for (int n = 0; n < stichPoints.Count; n++)
             {
-                Color preColor = stichPoints[n].pointColor;
-                if (preColor != lastColor)
+                Color currentColor = stichPoints[n].pointColor;
+                if (currentColor != lastColor)
                 {
                     nIndex++;
-                    lastColor = preColor;
+                    lastColor = currentColor;
                 }
 
                 if (nIndex == nSectionIndex)
