@@ -1237,15 +1237,15 @@ namespace BelvoFen.Handlers.ViewModels
             float tox = wheel ? pt.x : (float)bounds.Width / 2.0f;
             float toy = wheel ? pt.y : (float)bounds.Height / 2.0f;
 
-            float x = 0.0f;
-            float y = 0.0f;
+            float distance = 0.0f;
+            float newDistance = 0.0f;
 
             float fromx = m_fWindowOrgX;
             float fromy = m_fWindowOrgY;
             float tomx = tox;
             float tomy = toy;
 
-            x = GetDistance(fromx, fromy, tomx, tomy);
+            distance = GetDistance(fromx, fromy, tomx, tomy);
 
             if (scaleup)
             {
@@ -1258,23 +1258,22 @@ namespace BelvoFen.Handlers.ViewModels
                 mscale /= pinch ? zoomAmountPinch : zoomAmount;
             }
 
-            // y is the new origin-to-target distance, and x - y is how far the origin slides
-            // toward the target. The slide is negative on scaleup, which moves the origin away
-            // from the target.
-            y = scaleup ? x / (pinch ? zoomAmountPinch : zoomAmount) : x * (pinch ? zoomAmountPinch : zoomAmount);
+            // distance - newDistance is how far the origin slides toward the target. The slide is
+            // negative on scaleup, which moves the origin away from the target.
+            newDistance = scaleup ? distance / (pinch ? zoomAmountPinch : zoomAmount) : distance * (pinch ? zoomAmountPinch : zoomAmount);
 
-            float temp_x = tomx - fromx;
-            float temp_y = tomy - fromy;
-            // temp_x and temp_y become the unit direction from the origin to the target. A target
+            float dirX = tomx - fromx;
+            float dirY = tomy - fromy;
+            // dirX and dirY become the unit direction from the origin to the target. A target
             // on the origin leaves them zero, so the origin stays where it is.
-            if (x > 0)
+            if (distance > 0)
             {
-                temp_x /= x;
-                temp_y /= x;
+                dirX /= distance;
+                dirY /= distance;
             }
 
-            float temp_gx = fromx + (temp_x * (x - y));
-            float temp_gy = fromy + (temp_y * (x - y));
+            float temp_gx = fromx + (dirX * (distance - newDistance));
+            float temp_gy = fromy + (dirY * (distance - newDistance));
 
             m_fWindowOrgX = temp_gx;
             m_fWindowOrgY = temp_gy;
