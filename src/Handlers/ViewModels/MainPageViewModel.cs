@@ -1229,8 +1229,7 @@ namespace BelvoFen.Handlers.ViewModels
             // because they use the view centre.
             if (wheel)
             {
-                var bounds2 = gdc.Bounds;
-                Point newLocation = new Point(pt.x - bounds2.X, pt.y - bounds2.Y);
+                Point newLocation = new Point(pt.x - bounds.X, pt.y - bounds.Y);
                 pt.x = (long)newLocation.X; pt.y = (long)newLocation.Y;
             }
 
@@ -1242,10 +1241,8 @@ namespace BelvoFen.Handlers.ViewModels
 
             float fromx = m_fWindowOrgX;
             float fromy = m_fWindowOrgY;
-            float tomx = tox;
-            float tomy = toy;
 
-            distance = GetDistance(fromx, fromy, tomx, tomy);
+            distance = GetDistance(fromx, fromy, tox, toy);
 
             if (scaleup)
             {
@@ -1262,8 +1259,8 @@ namespace BelvoFen.Handlers.ViewModels
             // negative on scaleup, which moves the origin away from the target.
             newDistance = scaleup ? distance / (pinch ? zoomAmountPinch : zoomAmount) : distance * (pinch ? zoomAmountPinch : zoomAmount);
 
-            float dirX = tomx - fromx;
-            float dirY = tomy - fromy;
+            float dirX = tox - fromx;
+            float dirY = toy - fromy;
             // dirX and dirY become the unit direction from the origin to the target. A target
             // on the origin leaves them zero, so the origin stays where it is.
             if (distance > 0)
@@ -1272,11 +1269,8 @@ namespace BelvoFen.Handlers.ViewModels
                 dirY /= distance;
             }
 
-            float temp_gx = fromx + (dirX * (distance - newDistance));
-            float temp_gy = fromy + (dirY * (distance - newDistance));
-
-            m_fWindowOrgX = temp_gx;
-            m_fWindowOrgY = temp_gy;
+            m_fWindowOrgX = fromx + (dirX * (distance - newDistance));
+            m_fWindowOrgY = fromy + (dirY * (distance - newDistance));
         }
 
         private void OnZoomIn()
