@@ -200,7 +200,7 @@ namespace BelvoFen.Handlers.ViewModels
             zoomSlider.ValueChanged -= mMainPageDlg.Slider_ValueChanged;
             zoomSlider.Minimum = 0;
             zoomSlider.Maximum = nSliderRange;
-            zoomSlider.Value = (double)nSliderRange / 2.0;
+            zoomSlider.Value = nSliderRange / 2.0;
             sliderPrevPos = zoomSlider.Value;
             zoomSlider.ValueChanged += mMainPageDlg.Slider_ValueChanged;
            
@@ -474,8 +474,8 @@ namespace BelvoFen.Handlers.ViewModels
                                 _imagePosition.X = (float)e.TotalX;
                                 _imagePosition.Y = (float)e.TotalY;
 
-                                float xOffset = (float)(_imagePosition.X - _imagePrevPosition.X);
-                                float yOffset = (float)(_imagePosition.Y - _imagePrevPosition.Y);
+                                float xOffset = _imagePosition.X - _imagePrevPosition.X;
+                                float yOffset = _imagePosition.Y - _imagePrevPosition.Y;
 
                                 if (stichPoints.Count() > 0)
                                 {
@@ -1097,7 +1097,7 @@ namespace BelvoFen.Handlers.ViewModels
                     zoomSlider.ValueChanged -= mMainPageDlg.Slider_ValueChanged;
                     zoomSlider.Minimum = 0;
                     zoomSlider.Maximum = nSliderRange;
-                    zoomSlider.Value = (double)nSliderRange / 2.0;
+                    zoomSlider.Value = nSliderRange / 2.0;
                     sliderPrevPos = zoomSlider.Value;
                     zoomSlider.ValueChanged += mMainPageDlg.Slider_ValueChanged;
 
@@ -1175,7 +1175,7 @@ namespace BelvoFen.Handlers.ViewModels
             zoomSlider.ValueChanged -= mMainPageDlg.Slider_ValueChanged;
             zoomSlider.Minimum = 0;
             zoomSlider.Maximum = nSliderRange;
-            zoomSlider.Value = (double)nSliderRange / 2.0;
+            zoomSlider.Value = nSliderRange / 2.0;
             sliderPrevPos = zoomSlider.Value;
             zoomSlider.ValueChanged += mMainPageDlg.Slider_ValueChanged;
         }
