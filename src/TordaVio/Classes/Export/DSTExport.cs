@@ -430,21 +430,21 @@ namespace TordaVio.Classes.Export
                     // Access the current stitch point
                     programmingStitchPoint = newStichPoints.ElementAt(i);
 
-                    // Step 1: Calculate relative x and y coordinates
+                    // Calculate relative x and y coordinates
                     previousPointX = programmingStitchPoint.x - previousPointX;
                     previousPointY = programmingStitchPoint.y - previousPointY;
 
-                    // Step 2: Convert float values to integers
+                    // Convert float values to integers
                     int relativeX = (int)previousPointX;
                     int relativeY = (int)previousPointY;
 
-                    // Step 3: Encode x and y coordinates with the command for the stitch point
+                    // Encode x and y coordinates with the command for the stitch point
                     EncodeTajimaXY(relativeX, relativeY, programmingStitchPoint.pointType, ref encodedBytes);
 
-                    // Step 4: Write the encoded bytes to the file stream
+                    // Write the encoded bytes to the file stream
                     fileStream.Write(encodedBytes, 0, encodedBytes.Length);
 
-                    // Step 5: Update the previous point values
+                    // Update the previous point values
                     previousPointX = programmingStitchPoint.x;
                     previousPointY = programmingStitchPoint.y;
                 }
