@@ -78,12 +78,12 @@ namespace TordaVio.Classes.Export
 
                     pitchThreshold = maxPitch;
 
-                    double pitchNum = (int)Math.Ceiling((double)changeMaxLength / pitchThreshold);
+                    double pitchNum = (int)Math.Ceiling(changeMaxLength / pitchThreshold);
 
                     if (pitchNum > 1.0F)
                     {
-                        double pitchX = (double)deltaX / pitchNum;
-                        double pitchY = (double)deltaY / pitchNum;
+                        double pitchX = deltaX / pitchNum;
+                        double pitchY = deltaY / pitchNum;
 
                         int pointType = originalPoints[i].pointType;
                         if (originalPoints[i].pointType == COLORCHANGE)
@@ -303,10 +303,9 @@ namespace TordaVio.Classes.Export
                     break;
 
                 case END:
-                    b2 = (byte)(243);
-                    int v = 0;
-                    b1 = (byte)(v);
-                    b0 = (byte)(v);
+                    b2 = 243;
+                    b1 = 0;
+                    b0 = 0;
                     break;
 
                 case NEEDLEUP:
