@@ -332,9 +332,9 @@ namespace TordaVio.Classes.Export
             try
             {
                 string fileName = System.IO.Path.GetFileNameWithoutExtension(filePath);
-                if (fileName.Length > NEWCOLUMN)
-                    fileName = fileName.Substring(0, NEWCOLUMN);
-                while (fileName.Length < NEWCOLUMN)
+                if (fileName.Length > 16)
+                    fileName = fileName.Substring(0, 16);
+                while (fileName.Length < 16)
                     fileName += " ";
 
                 List<StichPoint> filteredStichPoints = new List<StichPoint>();
@@ -390,12 +390,12 @@ namespace TordaVio.Classes.Export
                 WriteFormattedData(fileStream, "MY:", "+     ");
                 WriteFormattedData(fileStream, "PD:", "      ");
 
-                byte byteA = NEWFILLPOINT;
-                fileStream.WriteByte(byteA);
+                byte headerEnd = 26;
+                fileStream.WriteByte(headerEnd);
 
-                byte byteB = NORMALOUTLINE;
+                byte headerPadding = 32;
                 while (fileStream.Length < 512)
-                    fileStream.WriteByte(byteB);
+                    fileStream.WriteByte(headerPadding);
 
                 StichPoint programmingStitchPoint = new StichPoint();
                 float previousPointX = 0;
@@ -461,7 +461,7 @@ namespace TordaVio.Classes.Export
         {
             byte[] ascii_prefix = System.Text.Encoding.ASCII.GetBytes(_prefix);
             byte[] ascii_data = System.Text.Encoding.ASCII.GetBytes(_data);
-            byte ascill_lineBreak = COLUMNARCSIDEB;
+            byte ascill_lineBreak = 13;
 
             fileStream.Write(ascii_prefix, 0, ascii_prefix.Length);
             fileStream.Write(ascii_data);
@@ -473,7 +473,7 @@ namespace TordaVio.Classes.Export
             fileStream.WriteByte(0);
             fileStream.WriteByte(0);
             fileStream.WriteByte(243);
-            fileStream.WriteByte(NEWFILLPOINT);
+            fileStream.WriteByte(26);
         }
     }
 }
