@@ -407,13 +407,13 @@ namespace TordaVio.Classes.Export
                     previousPointY = newStichPoints.ElementAt(i).y;
                     previousPointX = previousPointX * 10000;
                     previousPointY = previousPointY * 10000;
-                    int previousPointXDouble = (int)Math.Round(previousPointX);
-                    int previousPointYDouble = (int)Math.Round(previousPointY);
+                    int roundedX = (int)Math.Round(previousPointX);
+                    int roundedY = (int)Math.Round(previousPointY);
                     // Nearest whole unit, halves up, so no step grows past the 121 that LimitStitchLength keeps.
-                    previousPointXDouble = (int)Math.Floor(previousPointXDouble / 10000.0 + 0.5);
-                    previousPointYDouble = (int)Math.Floor(previousPointYDouble / 10000.0 + 0.5);
-                    newStichPoints.ElementAt(i).x = previousPointXDouble;
-                    newStichPoints.ElementAt(i).y = previousPointYDouble;
+                    roundedX = (int)Math.Floor(roundedX / 10000.0 + 0.5);
+                    roundedY = (int)Math.Floor(roundedY / 10000.0 + 0.5);
+                    newStichPoints.ElementAt(i).x = roundedX;
+                    newStichPoints.ElementAt(i).y = roundedY;
                 }
 
                 if (newStichPoints.Count > 0)
