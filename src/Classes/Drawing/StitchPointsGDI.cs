@@ -272,29 +272,29 @@ namespace BelvoFen.Classes.Drawing
                 pointsForInfo.Add(inf);
 
                 if (i < ListStichPoint.Count - 2
-                    && ListStichPoint[i].pointType != 9
-                    && ListStichPoint[i + 1].pointType != 9
-                    && ListStichPoint[i + 2].pointType == 9)
+                    && ListStichPoint[i].pointType != (int)PointTypes.NEEDLEUP
+                    && ListStichPoint[i + 1].pointType != (int)PointTypes.NEEDLEUP
+                    && ListStichPoint[i + 2].pointType == (int)PointTypes.NEEDLEUP)
                     continue;
 
-                if (ListStichPoint[i].pointType == 9
-                    && ListStichPoint[i + 1].pointType == 9)
+                if (ListStichPoint[i].pointType == (int)PointTypes.NEEDLEUP
+                    && ListStichPoint[i + 1].pointType == (int)PointTypes.NEEDLEUP)
                     continue;
 
-                if (ListStichPoint[i].pointType != 9
-                    && ListStichPoint[i + 1].pointType == 9)
+                if (ListStichPoint[i].pointType != (int)PointTypes.NEEDLEUP
+                    && ListStichPoint[i + 1].pointType == (int)PointTypes.NEEDLEUP)
                     continue;
 
-                if (ListStichPoint[i].pointType == 9
-                    && ListStichPoint[i + 1].pointType != 9)
+                if (ListStichPoint[i].pointType == (int)PointTypes.NEEDLEUP
+                    && ListStichPoint[i + 1].pointType != (int)PointTypes.NEEDLEUP)
                     continue;
 
-                if (ListStichPoint[i].pointType == 10
-                    || ListStichPoint[i + 1].pointType == 10)
+                if (ListStichPoint[i].pointType == (int)PointTypes.TRIM
+                    || ListStichPoint[i + 1].pointType == (int)PointTypes.TRIM)
                     continue;
 
-                if (ListStichPoint[i].pointType == 2
-                    || ListStichPoint[i + 1].pointType == 2)
+                if (ListStichPoint[i].pointType == (int)PointTypes.COLORCHANGE
+                    || ListStichPoint[i + 1].pointType == (int)PointTypes.COLORCHANGE)
                     continue;
 
                 CPoint point1 = new CPoint((int)ListStichPoint[i].x, (int)ListStichPoint[i].y);
@@ -530,29 +530,29 @@ namespace BelvoFen.Classes.Drawing
                 pointsForInfo.Add(inf);
 
                 if (i < ListStichPoint.Count - 2
-                    && ListStichPoint[i].pointType != 9
-                    && ListStichPoint[i + 1].pointType != 9
-                    && ListStichPoint[i + 2].pointType == 9)
+                    && ListStichPoint[i].pointType != (int)PointTypes.NEEDLEUP
+                    && ListStichPoint[i + 1].pointType != (int)PointTypes.NEEDLEUP
+                    && ListStichPoint[i + 2].pointType == (int)PointTypes.NEEDLEUP)
                     continue;
                 
-                if (ListStichPoint[i].pointType == 9
-                    && ListStichPoint[i + 1].pointType == 9)
+                if (ListStichPoint[i].pointType == (int)PointTypes.NEEDLEUP
+                    && ListStichPoint[i + 1].pointType == (int)PointTypes.NEEDLEUP)
                     continue;
 
-                if (ListStichPoint[i].pointType != 9
-                    && ListStichPoint[i + 1].pointType == 9)
+                if (ListStichPoint[i].pointType != (int)PointTypes.NEEDLEUP
+                    && ListStichPoint[i + 1].pointType == (int)PointTypes.NEEDLEUP)
                     continue;
 
-                if (ListStichPoint[i].pointType == 9
-                    && ListStichPoint[i + 1].pointType != 9)
+                if (ListStichPoint[i].pointType == (int)PointTypes.NEEDLEUP
+                    && ListStichPoint[i + 1].pointType != (int)PointTypes.NEEDLEUP)
                     continue;
 
-                if (ListStichPoint[i].pointType == 10
-                    || ListStichPoint[i + 1].pointType == 10)
+                if (ListStichPoint[i].pointType == (int)PointTypes.TRIM
+                    || ListStichPoint[i + 1].pointType == (int)PointTypes.TRIM)
                     continue;
 
-                if (ListStichPoint[i].pointType == 2
-                    || ListStichPoint[i + 1].pointType == 2)
+                if (ListStichPoint[i].pointType == (int)PointTypes.COLORCHANGE
+                    || ListStichPoint[i + 1].pointType == (int)PointTypes.COLORCHANGE)
                     continue;
 
                 CPoint point1 = new CPoint((int)ListStichPoint[i].x, (int)ListStichPoint[i].y);
