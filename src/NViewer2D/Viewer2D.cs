@@ -293,7 +293,7 @@ public class Viewer2D : IDrawable
         }
         else
         {
-            closest = new PointF((float)(p1.X + t * dx), (float)(p1.Y + t * dy));
+            closest = new PointF(p1.X + t * dx, p1.Y + t * dy);
             dx = pt.X - closest.X;
             dy = pt.Y - closest.Y;
         }
@@ -351,8 +351,8 @@ public class Viewer2D : IDrawable
         {
             foreach (var stichSectionLine in stichSection.Value)
             {
-                Point stichPoint1 = new((float)stichSectionLine.X1, (float)stichSectionLine.Y1);
-                Point stichPoint2 = new((float)stichSectionLine.X2, (float)stichSectionLine.Y2);
+                Point stichPoint1 = new(stichSectionLine.X1, stichSectionLine.Y1);
+                Point stichPoint2 = new(stichSectionLine.X2, stichSectionLine.Y2);
 
                 float distance = GetDistance(stichPoint1.X, stichPoint1.Y, hitPoint.X, hitPoint.Y);
                 if (distance < minDistance)
@@ -750,8 +750,8 @@ public class Viewer2DSections : IDrawable
 
             foreach (var stichSectionLine in mDrawStichLineList)
             {
-                Point stichPoint1 = new((float)stichSectionLine.X1, (float)stichSectionLine.Y1);
-                Point stichPoint2 = new((float)stichSectionLine.X2, (float)stichSectionLine.Y2);
+                Point stichPoint1 = new(stichSectionLine.X1, stichSectionLine.Y1);
+                Point stichPoint2 = new(stichSectionLine.X2, stichSectionLine.Y2);
                 if (dirtyRect.Contains(stichPoint1) || dirtyRect.Contains(stichPoint2))
                     canvas.DrawLine(stichSectionLine.X1, stichSectionLine.Y1, stichSectionLine.X2, stichSectionLine.Y2);
 
