@@ -538,7 +538,7 @@ public class Viewer2D : IDrawable
                     ColorPoints = Colors.Black;
 
                 canvas.StrokeColor = ColorPoints;
-                canvas.StrokeSize = (pointsForInfo[i].pointType == 1) ? 1 : 1.5F;
+                canvas.StrokeSize = (pointsForInfo[i].pointType == (int)PointTypes.NORMAL) ? 1 : 1.5F;
                 canvas.DrawCircle((float)pointsForInfo[i].x, (float)pointsForInfo[i].y, nRadius);
             }
 
