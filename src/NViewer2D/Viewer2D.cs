@@ -335,10 +335,10 @@ public class Viewer2D : IDrawable
         }
 
         // Otherwise, the closest point is along the segment; calculate it
-        var a = point1.X + projectedT * segmentVectorX;
-        var b = point1.Y + projectedT * segmentVectorY;
+        var projectedX = point1.X + projectedT * segmentVectorX;
+        var projectedY = point1.Y + projectedT * segmentVectorY;
 
-        Point projectedPoint = new(a, b);
+        Point projectedPoint = new(projectedX, projectedY);
 
         // Calculate the distance from hitPoint to the projected point
         return Math.Sqrt(Math.Pow(hitPoint.X - projectedPoint.X, 2) + Math.Pow(hitPoint.Y - projectedPoint.Y, 2));
@@ -736,9 +736,9 @@ public class Viewer2DSections : IDrawable
 
         if (ListStichPoints.Count > 0 && mDrawStichLineList.Count == 0)       //UPDATE1
         {
-            float canvasPointSize = 4f;
-            int firstStitchPointIndex = 0, lastStitchPointIndex = 0;
-            mStichPoints.GenerateAndDrawStitchSectionPoints(ListStichPoints, mGUICtrl, this, canvasPointSize, firstStitchPointIndex, lastStitchPointIndex);
+            float zoom = 4f;
+            int originX = 0, originY = 0;
+            mStichPoints.GenerateAndDrawStitchSectionPoints(ListStichPoints, mGUICtrl, this, zoom, originX, originY);
         }
         else
         {
