@@ -19,7 +19,7 @@ namespace NViewer2D
                 
                 for (int x = 0; x < canvasW; x++)                           // for each pixel in the width
                 {
-                    float hue = ((float)x / (float)canvasW) * maxHue;       // calculate the hue for the current pixel
+                    float hue = ((float)x / canvasW) * maxHue;       // calculate the hue for the current pixel
                     Microsoft.Maui.Graphics.Color color = ColorFromHSV(hue, 1.0f, 1.0f);        // convert the hue to a color
 
                     canvas.FillColor = color;                               // set the color for the pixel
