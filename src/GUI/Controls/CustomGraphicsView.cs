@@ -41,10 +41,10 @@ public class CustomGraphicsView : GraphicsView
 
 public class DoubleTappedEventArgs : EventArgs
 {
-    public PointerEventArgs e;
+    public PointerEventArgs PointerArgs;
     public DoubleTappedEventArgs( PointerEventArgs e) 
     {
-        this.e = e; 
+        PointerArgs = e; 
     }
 
 }

@@ -275,9 +275,9 @@ namespace BelvoFen.Handlers.ViewModels
 
         public void OnPointerDoubleTapped(object sender, DoubleTappedEventArgs e)
         {
-            if (e.e != null)
+            if (e.PointerArgs != null)
             {
-                Point touchPoint = e.e.GetPosition(gdc).Value;
+                Point touchPoint = e.PointerArgs.GetPosition(gdc).Value;
                 // HitPointTest yields a 0-based section index. After adding 1, any result of 0 or
                 // less means no section was hit. The count check guards against an index past the
                 // current sections.
