@@ -6,14 +6,14 @@ namespace BelvoFen;
 public partial class App : Application
 {
     private readonly TrialManager _trialManager;
-    public static SettingsManager _settingsManager { get; private set; }
+    public static SettingsManager SettingsManager { get; private set; }
 
     public App()
     {
         InitializeComponent();
 
         _trialManager = new TrialManager();
-        _settingsManager = new SettingsManager();
+        SettingsManager = new SettingsManager();
 
         if (!_trialManager.IsTrialValid())
             MainPage = new TrialExpiredPage();

@@ -48,7 +48,7 @@ public partial class SettingsDlg : PopupPage
 	{
 		InitializeComponent();
 
-        _settingsManager = App._settingsManager;
+        _settingsManager = App.SettingsManager;
         BindingContext = _settingsManager;
     }
     /// <summary>
