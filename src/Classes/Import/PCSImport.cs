@@ -115,14 +115,14 @@ namespace BelvoFen.Classes.Import
                 }
             }
         }
-        public static double pcsDecode(byte a1, byte a2, byte a3)
+        public static double pcsDecode(byte low, byte middle, byte high)
         {
-            int z = a1 + (a2 << 8) + (a3 << 16);
-            if (z > 8388607)
+            int value = low + (middle << 8) + (high << 16);
+            if (value > 8388607)
             {
-                return -((~z & 8388607) + 1);
+                return -((~value & 8388607) + 1);
             }
-            return z;
+            return value;
         }
 
         #region Color Utilites

@@ -204,8 +204,8 @@ public class PESImport
 
         for (int i = 0; i < nLength; i++)
         {
-            sbyte ui = (sbyte)binaryReader.ReadByte();
-            chVersion[i] = ui;
+            sbyte versionChar = (sbyte)binaryReader.ReadByte();
+            chVersion[i] = versionChar;
         }
 
         byte[] chVersionByte = Array.ConvertAll(chVersion, b => (byte)b);
@@ -217,19 +217,19 @@ public class PESImport
         else if (strPesVersion == "0025")
         {                                                         // version 2
             fileStream.Seek(20, SeekOrigin.Begin);
-            pesRotate = (int)binaryReader.ReadUInt16();
+            pesRotate = binaryReader.ReadUInt16();
         }
         else if (strPesVersion == "0030")
         {
             fileStream.Seek(20, SeekOrigin.Begin);
-            pesRotate = (int)binaryReader.ReadUInt16();
+            pesRotate = binaryReader.ReadUInt16();
         }
         else if ((strPesVersion == "0040") || (strPesVersion == "0050") || (strPesVersion == "0060"))
         {
             PESFileReadDescription(16, nDecsLength);
             int jump = (strPesVersion == "0060") ? 8 : 6;
             fileStream.Seek(jump, SeekOrigin.Current);
-            pesRotate = (int)binaryReader.ReadUInt16();
+            pesRotate = binaryReader.ReadUInt16();
         }
         if (pesRotate > 1)
         {

@@ -73,19 +73,19 @@ public class PHBImport
                     {
                         break;
                     }
-                    int unsigned_x = 0;
-                    int unsigned_y = 0;
+                    int nXValue = 0;
+                    int nYValue = 0;
                     byte byteX_pos = binaryFileReader.ReadByte();
                     byte byteY_pos = binaryFileReader.ReadByte();
-                    unsigned_x = byteX_pos;
-                    unsigned_y = byteY_pos;
+                    nXValue = byteX_pos;
+                    nYValue = byteY_pos;
                     pointType = NORMAL;
 
-                    if (unsigned_x == 255 && unsigned_y == 0)
+                    if (nXValue == 255 && nYValue == 0)
                     {
                         break;
                     }
-                    else if (unsigned_x == 0xFE && unsigned_y == 0xB0)
+                    else if (nXValue == 0xFE && nYValue == 0xB0)
                     {    // color change - stop
                         binaryFileReader.ReadByte();
                         pointType = COLORCHANGE;
@@ -104,52 +104,52 @@ public class PHBImport
                         continue;
                     }
 
-                    if ((unsigned_x & 0x80) != 0)
+                    if ((nXValue & 0x80) != 0)
                     {    // long form
-                        if ((unsigned_x & 0x20) != 0)
+                        if ((nXValue & 0x20) != 0)
                         {
                             pointType = TRIM;
                         }
-                        if ((unsigned_x & 0x10) != 0)
+                        if ((nXValue & 0x10) != 0)
                         {
                             pointType = NEEDLEUP;
                         }
-                        unsigned_x = ((unsigned_x & 0x0F) << 8) + unsigned_y;
-                        if ((unsigned_x & 0x0800) != 0)
+                        nXValue = ((nXValue & 0x0F) << 8) + nYValue;
+                        if ((nXValue & 0x0800) != 0)
                         {// signed char?
-                            unsigned_x -= 4096;
+                            nXValue -= 4096;
                         }
-                        unsigned_y = binaryFileReader.ReadByte();
+                        nYValue = binaryFileReader.ReadByte();
                     }
-                    else if (unsigned_x >= 64)
+                    else if (nXValue >= 64)
                     {
-                        unsigned_x -= 128;
+                        nXValue -= 128;
                     }
 
-                    if ((unsigned_y & 0x80) != 0)
+                    if ((nYValue & 0x80) != 0)
                     {	// long form
                         byte lowByte = binaryFileReader.ReadByte();
-                        if ((unsigned_y & 0x20) != 0)
+                        if ((nYValue & 0x20) != 0)
                         {
                             pointType = TRIM;
                         }
-                        if ((unsigned_y & 0x10) != 0)
+                        if ((nYValue & 0x10) != 0)
                         {
                             pointType = NEEDLEUP;
                         }
-                        unsigned_y = ((unsigned_y & 0x0F) << 8) + lowByte;
-                        if ((unsigned_y & 0x0800) != 0)
+                        nYValue = ((nYValue & 0x0F) << 8) + lowByte;
+                        if ((nYValue & 0x0800) != 0)
                         {// signed char?
-                            unsigned_y -= 4096;
+                            nYValue -= 4096;
                         }
                     }
-                    else if (unsigned_y >= 64)
+                    else if (nYValue >= 64)
                     {
-                        unsigned_y -= 128;
+                        nYValue -= 128;
                     }
 
-                    xPos += unsigned_x;
-                    yPos += unsigned_y;
+                    xPos += nXValue;
+                    yPos += nYValue;
 
                     StichPoint stichPointNormal = new StichPoint();
                     stichPointNormal.pointType = pointType;
